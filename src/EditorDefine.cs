@@ -1,0 +1,83 @@
+namespace ZenlaRia
+{
+    public struct ButtonData
+    {
+        public System.Windows.Input.MouseButton button_;
+        public int X;
+        public int Y;
+        /// <summary>
+        /// Only values 0 through 3 are used: 0 press, 1 move, 2 release, 3 double click.
+        /// </summary>
+        public int mouse_state; //0按下1移动2放开3双击
+    }
+
+    public enum SelectModel
+    {
+        Rectangle,
+        Polygon
+    }
+
+    public enum CurrentAction3d
+    {
+        CurAction3d_Nothing,
+        CurAction3d_DynamicZooming,
+        CurAction3d_WindowZooming,
+        CurAction3d_DynamicPanning,
+        CurAction3d_GlobalPanning,
+        CurAction3d_DynamicRotation
+    };
+    public enum CurrentPressedKey
+    {
+        CurPressedKey_Nothing,
+        CurPressedKey_Ctrl,
+        CurPressedKey_Shift
+    };
+
+    public enum CommandType
+    {
+        /// <summary>
+        /// Values are grouped in numbered blocks (1-5, 51, 101-106, 150-159, 300-301); new commands
+        /// should keep to their block.
+        /// </summary>
+        kCommandInvalid = 0,
+
+        /// <summary>
+        /// Numbers are set explicitly, so existing values must not change when members are
+        /// inserted.
+        /// </summary>
+        kSoftActivedCmd = 1,  //设置当前子界面
+        kContextCmd = 2,   //上下文
+        kEditSystemDataCmd = 3,  //设置系统参数
+        kGenerateNozzleCmd = 4,
+        kCADModelCreateCmd = 5,
+
+        kAutoPlanCmd = 51,
+
+        kEditLinkNodeCmd = 101,    //编辑关联节点
+        kGeneConfigCmd = 102,      //build-in提示配置
+        kShapeEntityEditerCmd = 103,
+        kDataChangeCommand = 104,
+        kEditAssembleTrsfCommand = 105,
+        kMeshToCloudCmd = 106,
+
+        kPathManagerCmd = 150,      //工艺路径功能
+        kManuEditPathTarget = 151,  //示教轨迹操作
+        kAutoGenePathCmd = 152,     //根据当前规则生成工艺路径
+        kAutoGeneCloudPathCmd = 153,
+        kAddFacePathCmd = 154,
+        kAddMultFacePathCmd = 155,
+        kAdvancedExtractWeldCommand = 156,
+        kAddDwgPathCmd = 157,
+        kAddMeshPathCmd = 158,
+        /// <summary>
+        /// Path commands run from 150 to 159 in this block.
+        /// </summary>
+        kAddTeachedPathFromFace=159,
+
+        /// <summary>
+        /// CAM commands start a separate block at 300.
+        /// </summary>
+        kCAMCmd = 300,
+        kDragRobotToolCmd = 301,
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
+using System.Windows.Interop;
+using System.ComponentModel;
+using System.Net.Sockets;
+using OxyPlot;
+using OxyPlot.Series;
+using System.Windows.Controls.Primitives;
+using static System.Net.Mime.MediaTypeNames;
+using Application = System.Windows.Application;
+using ICSharpCode.AvalonEdit.Highlighting.Xshd;
+using ICSharpCode.AvalonEdit.Highlighting;
+using ICSharpCode.AvalonEdit.Document;
+using ZuesControls;
+
+using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
+
+namespace ZenlaRia
+{
+    public class ValueData : INotifyPropertyChanged
+    {
+        public double MaxWidth { get; set; } = 70;
+        public double MaxSlideWidth { get; set; } = 100;
+        #region PropertyChanged属性变化通知
+        public event PropertyChangedEventHandler PropertyChanged;
+        public void NotifyPropertyChanged(string propName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
+        }
+        #endregion
+        public String root_ID = "";
+        public UInt64 link_hash = 0;
+        public int move_mode = 0;
+        public int axis_type = 0;
+        public ValueData()
+        {
+            MaxWidth = 70;
+        }
+        /// <summary>
+        /// The same tolerance applies to both limits, and no member here changes it.
+        /// </summary>
+        private double error_tol_ = 10;
+        private bool m_is_warning = false;
+        public bool IsWarning {
+            get
+            {
+                return m_is_warning;
+            }
+            set {
+                 m_is_warning = value;
+                 // Only the brush name is raised, so bindings to WarrnningColor refresh. Nothing
+                 // is raised for IsWarning itself.
+                 NotifyPropertyChanged("WarrnningColor");
+            }
+        }
+        /// <summary>
+        /// Each read builds a new brush: orange when warning, grey otherwise.
+        /// </summary>
+        public System.Windows.Media.SolidColorBrush WarrnningColor
+        {
+            get
+            {
+                if (m_is_warning)
+                {
+                    return (System.Windows.Media.SolidColorBrush)new BrushConverter().ConvertFrom("#FFC36507");
+                }
+                else
+                {
+                    return (System.Windows.Media.SolidColorBrush)new BrushConverter().ConvertFrom("#FF737373");
+                }
+            }
+        }
+        private double max_ = 100;
+        private double min_ = -100;
+        public double max
+        {
+            private get
+            {
+                return max_;
+            }
+            set
+            {
+                // The stored limit is pulled in by the tolerance, so setting max to 100 stores 90.
+                max_ = value - error_tol_;
+            }
+        }
+        public double min
+        {
+            private get
+            {
+                return min_;
+            }
+            set
+            {
+                // Setting min to -100 stores -90, so min_error reads -80.
+                min_ = value + error_tol_;
+            }
+        }
+
+        /// <summary>
+        /// The tolerance is taken off again on read: with max set to 100, max_error is 80. Before
+        /// any set it is 90.
+        /// </summary>
+        public double max_error
+        {
+            get
+            {
+                return max - error_tol_;
+            }
+            private set { }
+        }
+        public double min_error
+        {
+            get
+            {
+                return min + error_tol_;
+            }
+            private set { }
+        }
+        public string labelName { get; set; }
+    }
+}
