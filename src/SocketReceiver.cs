@@ -137,14 +137,13 @@ namespace ZenlaRia
             isReceived = true;
             aIsSuccess = true;
 
-            // Built in the JSON-RPC 2.0 shape, but never passed to ReplyCmd here, so the client
-            // gets no reply.
             JObject res = new JObject{
                 {"id",0},
                 {"jsonrpc" , "2.0"},
                 {"method" , "PostReconstructionRes"},
                 {"params" , new JArray{aIsSuccess? "D:\\fsdata\\CTM\\tmp.stp" : "", aIsSuccess ? 1 : 0 } }
             };
+            ReplyCmd(aSocket, res);
         }
 
         /// <summary>

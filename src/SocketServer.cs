@@ -106,9 +106,7 @@ namespace ZenlaRia
                         }
                         receiveCount = 0;
                         lastCmdBuffer += currentCmd;
-                        // Uses > 0, not >= 0, so a frame that starts with "#CTM" is never split
-                        // off and stays in the buffer.
-                        while (lastCmdBuffer.IndexOf("#CTM", StringComparison.Ordinal) > 0)
+                        while (lastCmdBuffer.IndexOf("#CTM", StringComparison.Ordinal) >= 0)
                         {
                             int endIndex = lastCmdBuffer.IndexOf("#CTM", StringComparison.Ordinal);
                             // Keeps the marker in the frame; DataReceived removes it again. For

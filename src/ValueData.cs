@@ -6,17 +6,10 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using System.ComponentModel;
 using System.Net.Sockets;
-using OxyPlot;
-using OxyPlot.Series;
 using System.Windows.Controls.Primitives;
 using static System.Net.Mime.MediaTypeNames;
 using Application = System.Windows.Application;
-using ICSharpCode.AvalonEdit.Highlighting.Xshd;
-using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Document;
-using ZuesControls;
 
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 
 namespace ZenlaRia
 {
