@@ -14,7 +14,6 @@ using System.Globalization;
 using System.Windows.Media.Media3D;
 using System.Windows.Controls.Primitives;
 using Prism.Ioc;
-using Prism.Events;
 
 namespace ZenlaRia
 {
@@ -590,7 +589,7 @@ namespace ZenlaRia
 
         private void UpdateRightMouseEvent(ButtonData data, object e = null)
         {
-            if (MainWindowRibbon.Instance.m_form_state != MainWindowRibbon.FormState.kNone) return;
+            if (MainWindowRibbon.Instance.m_form_state != MainWindowRibbon.FormState.kConfig) return;
             if (MainWindowDocking.Instance.IsBussy())
             {
                 return;

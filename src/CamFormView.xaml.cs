@@ -1,9 +1,8 @@
-using ZenlaRia.Form;
 using ZenlaRia.ViewModels;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using tainicom.TreeViewEx.Node_Assemble;
+using static tainicom.TreeViewEx.Node_Assemble;
 
 namespace ZenlaRia
 {

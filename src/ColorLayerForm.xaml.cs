@@ -1,7 +1,5 @@
-using ControlSample;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using OxyPlot;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

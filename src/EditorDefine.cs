@@ -11,6 +11,43 @@ namespace ZenlaRia
         public int mouse_state; //0按下1移动2放开3双击
     }
 
+    /// <summary>
+    /// The press and release values of ButtonData.mouse_state.
+    /// </summary>
+    public static class MouseViewState
+    {
+        public const int down = 0;
+        public const int up = 2;
+    }
+
+    /// <summary>
+    /// The engine's drag select modes; the frame modes match DragFramePanel's 2 (angle) and 4
+    /// (position).
+    /// </summary>
+    public enum DragMode
+    {
+        kNone = 0,
+        kWrapping = 2,
+        kDropped = 4,
+    }
+
+    /// <summary>
+    /// The path commands of the menus, sent as CmdType; their values are the engine's command
+    /// numbers. ksafePnt is a path type, the offset of kSafePnt from kWorkPath.
+    /// </summary>
+    public enum Commands
+    {
+        ksafePnt = -1,
+        kmesh2Cloud = 106,
+        kmeshPathAll = 153,
+        kfacePath = 154,
+        kmultFacePath = 155,
+        kweldPath = 156,
+        kdxfPath = 157,
+        kmeshPath = 158,
+        kguidingPath = 159,
+    }
+
     public enum SelectModel
     {
         Rectangle,

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -67,5 +68,41 @@ namespace ZenlaRia
         /// Explicitly 99, leaving room for more node types to be added before it.
         /// </summary>
         kPathEnd = 99,
+        kPrimitive,
+        kScrew,
     };
+
+    public class LimitRange
+    {
+        public double min;
+        public double max;
+
+        public LimitRange(double a_min, double a_max)
+        {
+            min = a_min;
+            max = a_max;
+        }
+
+        /// <summary>
+        /// The limits a new robot joint starts with, joint 1 first; the engine answers each link
+        /// update with the model's own limits.
+        /// </summary>
+        public static List<LimitRange> s_robot_limit = new List<LimitRange>
+        {
+            new LimitRange(-180, 180),
+            new LimitRange(-180, 180),
+            new LimitRange(-180, 180),
+            new LimitRange(-180, 180),
+            new LimitRange(-180, 180),
+            new LimitRange(-180, 180),
+        };
+    }
+
+    public static class DealState
+    {
+        /// <summary>
+        /// The state bar state that keeps the scene locked until the user confirms or cancels.
+        /// </summary>
+        public const int kError = 0;
+    }
 }

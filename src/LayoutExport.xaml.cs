@@ -8,12 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Shapes;
 using tainicom.TreeViewEx;
-using static ZenlaRia.UIResource.PropGridCtrl.Base2UIMap;
-using static ZenlaRia.UIResource.PropGridCtrl.DynamicLayoutBaseData;
 using static tainicom.TreeViewEx.Node_Assemble;
-using static ZenlaRia.QuaternionInfo;
-using static ZenlaRia.AmplitduModulator;
-using static TreeViewEx.Core.Style.TreeViewExStyle;
 
 namespace ZenlaRia
 {
@@ -398,7 +393,7 @@ namespace ZenlaRia
             param["ID"] = a_id;
             param["flag"] = a_pts_flag;
 
-            return  Proxyer.GetProxy().GetCmdParam("getPedestalAssam", param.ToString());
+            return  Proxyer.GetProxy().GetCmdParam("getPedestalAssam", param.ToString())?.ToString();
         }
         private void CopyFile(string ori_model_path)
         {
@@ -410,7 +405,7 @@ namespace ZenlaRia
             param["link_hash"] = aLink.link_hash;
             // A root link has no parent, so it sends 0 as the parent hash.
             param["parent_link_hash"] = aLink.parent_link == null ? 0 : (ulong)aLink.parent_link.link_hash;
-            return Proxyer.GetProxy().GetCmdParam(aCmd, param.ToString());
+            return Proxyer.GetProxy().GetCmdParam(aCmd, param.ToString())?.ToString();
         }
 
         private void Combox_modelType_LostFocus(object sender, RoutedEventArgs e)

@@ -14,7 +14,6 @@ using System.Windows.Documents;
 using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Windows.Media;
-using ZuesControls;
 
 namespace ZenlaRia
 {

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Xceed.Wpf.Toolkit.Primitives;
 using tainicom.TreeViewEx;
 using MenuItem = Fluent.MenuItem;
 using ToggleButton = Fluent.ToggleButton;

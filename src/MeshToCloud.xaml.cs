@@ -1,6 +1,3 @@
-using CADGameFusion;
-using ZenlaRia.LeftForm;
-using HZUICtrl;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Windows;

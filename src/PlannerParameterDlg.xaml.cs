@@ -1,8 +1,6 @@
 using ZenlaRia;
-using MotionLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Prism.Commands;
 using System;
 using System.ComponentModel;
 using System.Windows;

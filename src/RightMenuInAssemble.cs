@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ZuesControls;
 using TreeViewEx;
 using tainicom.TreeViewEx;
 using System.Collections.ObjectModel;

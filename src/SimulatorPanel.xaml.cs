@@ -1,4 +1,3 @@
-using ZenlaRia.Controls;
 using MMSDK;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

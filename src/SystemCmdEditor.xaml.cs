@@ -1,5 +1,7 @@
 #pragma warning disable CS8618, CS0414, CS8602, CS8601, CS8625, CS8618, CS8625, CS8603, CA1416
+using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.ComponentModel;
 using System.IO;
 using System.Windows;
@@ -10,12 +12,9 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Xml;
 
-using AvalonDock.Controls;
 using ICSharpCode.AvalonEdit.Document;
-using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
-using ICSharpCode.AvalonEdit.Rendering;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

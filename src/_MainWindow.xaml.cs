@@ -7,22 +7,11 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Windows;
 using ICSharpCode.AvalonEdit;
-using AvalonDock.Layout;
 using Microsoft.Win32;
-using OxyPlot;
 using Newtonsoft.Json.Linq;
-using AvalonDock.Layout.Serialization;
-using System.Windows.Forms.VisualStyles;
 using System.Web;
-using RW;
-using ZenlaRia.UIExtension;
 using Newtonsoft.Json;
 using System.Windows.Controls;
-using ZenlaRia.Scripts;
-using ZServer;
-using RW.Facility;
-using RW.Collision;
-using RW.Location;
 using Prism.Mvvm;
 
 namespace ZenlaRia

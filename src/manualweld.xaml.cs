@@ -1,4 +1,3 @@
-using ZenlaRia.PreDialog;
 using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Windows.Controls;

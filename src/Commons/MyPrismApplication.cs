@@ -1,6 +1,5 @@
 using Prism.DryIoc;
 using Prism.Ioc;
-using Prism.Navigation;
 using System.Windows;
 
 namespace ZenlaRia.Commons;

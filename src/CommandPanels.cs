@@ -1,0 +1,96 @@
+using System.Windows.Controls;
+using Newtonsoft.Json.Linq;
+
+namespace ZenlaRia
+{
+    /// <summary>
+    /// A command panel of LeftFormManager's map that only runs its engine command: opening it
+    /// begins the command with the given data, and OK or Cancel ends it.
+    /// </summary>
+    public class CommandPanel : UserControl, IBaseForm
+    {
+        private readonly CommandType m_cmd;
+
+        protected CommandPanel(CommandType cmd)
+        {
+            m_cmd = cmd;
+        }
+
+        public void InitializeParam(JObject data)
+        {
+            Proxyer.Instance.BeginCmd(m_cmd, data);
+        }
+
+        public bool UpdateParam(string aname)
+        {
+            if (aname == "Commit" || aname == "Cancel")
+            {
+                Proxyer.Instance.SetCmdParam(aname, "");
+            }
+            return true;
+        }
+
+        public void MouseRelease(ButtonData data)
+        {
+        }
+
+        public void InitialAllState()
+        {
+        }
+
+        /// <summary>
+        /// Tells the command which robot system it works on.
+        /// </summary>
+        public void SetSystemIndex(ulong system_id)
+        {
+            JObject js = new JObject();
+            js["SystemID"] = system_id;
+            Proxyer.Instance.SetCmdParam("SetSystem", js.ToString());
+        }
+    }
+
+    public class WriteCamForm : CommandPanel
+    {
+        public WriteCamForm() : base(CommandType.kCAMCmd) { }
+    }
+
+    public class SortPathsPara : CommandPanel
+    {
+        public SortPathsPara() : base(CommandType.kPathManagerCmd) { }
+    }
+
+    public class AutoGeneratePath : CommandPanel
+    {
+        public AutoGeneratePath() : base(CommandType.kAutoGenePathCmd) { }
+    }
+
+    public class DwgPathGene : CommandPanel
+    {
+        public DwgPathGene() : base(CommandType.kAddDwgPathCmd) { }
+    }
+
+    public class GeneCarMeshPath : CommandPanel
+    {
+        public GeneCarMeshPath() : base(CommandType.kAddMeshPathCmd) { }
+    }
+
+    public class SimplyModel : CommandPanel
+    {
+        public SimplyModel() : base(CommandType.kShapeEntityEditerCmd) { }
+    }
+
+    public class AutoSplitCloudAndGenePath : CommandPanel
+    {
+        public AutoSplitCloudAndGenePath() : base(CommandType.kAutoGeneCloudPathCmd) { }
+    }
+
+    public class GeneTeachedPathFromFace : CommandPanel
+    {
+        public GeneTeachedPathFromFace() : base(CommandType.kAddTeachedPathFromFace) { }
+    }
+
+    public class CADBaseModel : CommandPanel
+    {
+        public CADBaseModel() : base(CommandType.kCADModelCreateCmd) { }
+    }
+}
