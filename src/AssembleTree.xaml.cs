@@ -138,7 +138,7 @@ namespace ZenlaRia
 
         tainicom.TreeViewEx.Node_Assemble.Link curLink = null;
         bool updateLinkPara = false;
-        LayoutExport m_layout_export_form = null;
+        public LayoutExport m_layout_export_form = null;
 
         SixTrsfForm m_six_form = null;
 
@@ -1095,10 +1095,9 @@ namespace ZenlaRia
                 var bench_node = root.GetSystemBenchNode();
                 if (bench_node != null && bench_node.Children.Count > 0)
                 {
-                    // This loop removes children by advancing the index. If
-                    // DeleteBenchNodeFromParent removes the child from bench_node, every second
-                    // bench is skipped.
-                    for (int i = 0; i < bench_node.Children.Count; ++i)
+                    // DeleteBenchNodeFromParent removes the child from bench_node, so the benches
+                    // are taken from the end.
+                    for (int i = bench_node.Children.Count - 1; i >= 0; --i)
                     {
                         DeleteBenchNodeFromParent((Node_Assemble)bench_node.Children[i]);
                     }
@@ -1161,7 +1160,7 @@ namespace ZenlaRia
                         break;
                     }
                     // Selecting a joint list selects all of its parts. The array is replaced with
-                    // one sized to the list, while num is not changed.
+                    // one sized to the list.
                     if (lists[i].NodeType == "AxesModels")
                     {
                         parts_count = lists[i].Children.Count;
@@ -1186,10 +1185,7 @@ namespace ZenlaRia
                 JObject jData = new JObject();
                 jData["model_id"] = ID;
                 JArray lis = new JArray();
-                // num is the number of selected tree items and does not always match the length of
-                // hash_indice. After a joint list replaces the array, this loop can read past the
-                // end or stop short.
-                for (int i = 0; i < num; ++i)
+                for (int i = 0; i < hash_indice.Length; ++i)
                 {
                     lis.Add(hash_indice[i]);
                 }
@@ -1562,6 +1558,7 @@ namespace ZenlaRia
                     var base_item = new ComboBoxItem();
                     base_item.Content = links[i].Name;
                     base_item.DataContext = links[i];
+                    base_item.PreviewMouseUp += InstallItem_MouseUp;
                     ComboBoxItem it = base_item;
                     this.Combox_AssemblePts.Items.Add(it);
                 }

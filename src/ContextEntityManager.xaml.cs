@@ -255,7 +255,8 @@ namespace ZenlaRia
             {
                 return;
             }
-            EntityNodeType cur_type = (EntityNodeType)(int)data["Type"];
+            // "Type" is an offset from kWorkPath, as AddPathToSystem reads it.
+            EntityNodeType cur_type = EntityNodeType.kWorkPath + (int)data["Type"];
             string cur_name = data["Name"].ToString();
             ulong same_count = 0;
             ulong max_count = 0;

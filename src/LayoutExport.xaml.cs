@@ -294,9 +294,7 @@ namespace ZenlaRia
                     JData = CreateCurrentModelContext(type, package, open_path);
                     Proxyer.Instance.SetCmdParam("ProgressData", "{ \"value\" : 100, \"info\" : \"导出成功\",\"title\" : \"导出场景\" }");
                 });
-                // The invoke runs even when JData is null, so the subscriber has to handle null. A
-                // null AddContextAction throws here, and the catch below turns that into an error
-                // box.
+                // The model's record goes into the scene file.
                 AddContextAction.Invoke(JData);
                 if (JData != null)
                 {
@@ -314,9 +312,40 @@ namespace ZenlaRia
             }
         }
 
+        /// <summary>
+        /// Puts the joint values of the node's model back to zero, as the engine's "linkZero"
+        /// does on its side.
+        /// </summary>
         public void BackZeroValue(Node_Assemble a_node)
         {
+            if (a_node == null) return;
+            var links = new List<Link>();
+            GetModelLinks(a_node.rootModelNode, links);
+            foreach (var link in links)
+            {
+                link.current_value = 0;
+            }
         }
+        // The links of the model below the node, parents before their children.
+        private static void GetModelLinks(TreeViewEx.BaseExItem a_node, List<Link> a_links)
+        {
+            foreach (Node_Assemble child in a_node.Children)
+            {
+                if (child.NodeType == "Axes")
+                {
+                    a_links.Add(child.LinkAxes);
+                }
+                GetModelLinks(child, a_links);
+            }
+        }
+        // The scene file's top-level entry of each model type (robot, track, workbench, tool).
+        private static readonly string[] s_context_types = { "Entity", "Robot", "Pedestal", "Workbench", "Tool" };
+        /// <summary>
+        /// Builds the current model's record for the scene file: "TYPE", "ID", "NAME" and, under
+        /// the ID, the model's type, file path, links, degrees of freedom and, for a track or a
+        /// workbench, its assembly point. The engine writes the model's file to the temp folder,
+        /// from where it is copied beside the package, or into the scene's model folder.
+        /// </summary>
         private JObject CreateCurrentModelContext(int type_tag, bool package,string path_compress)
         {
             JObject root = new JObject();
@@ -324,6 +353,53 @@ namespace ZenlaRia
             {
                 System.IO.Directory.CreateDirectory(s_temp_path);
             }
+            Node_Assemble model_node = m_current_node.rootModelNode;
+            string id = model_node.ID;
+            string file_name = id + ".obj";
+            string temp_file = System.IO.Path.GetFullPath(System.IO.Path.Combine(s_temp_path, file_name));
+            JObject work = new JObject();
+            work["path"] = temp_file;
+            JObject data = new JObject();
+            data["id"] = id;
+            work["data"] = data;
+            Proxyer.Instance.BeginCmd(CommandType.kDataChangeCommand);
+            Proxyer.Instance.SetCmdParam("ExportModelLocal", work.ToString());
+
+            JObject model = new JObject();
+            model["type"] = type_tag;
+            string dest = package ? path_compress : TContextManager.m_root_dir_name + "/model/" + file_name;
+            model["path"] = package ? System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path_compress), file_name) : "$(rootDir)/model/" + file_name;
+            if (System.IO.File.Exists(temp_file))
+            {
+                CopyFileToDestDir(temp_file, dest);
+            }
+
+            var links = new List<Link>();
+            GetModelLinks(model_node, links);
+            JArray link_infos = new JArray();
+            foreach (var link in links)
+            {
+                string info = GetLinkInfoFromCPlusPlus("updateLinkNodeAndGetInfo", link);
+                if (info != null)
+                {
+                    link_infos.Add(JObject.Parse(info));
+                }
+            }
+            model["links"] = link_infos;
+            model["DOF"] = links.Count > 0 ? GetDOF(links[0]) : 0;
+            if (type_tag == 2 || type_tag == 3)
+            {
+                string assemble_info = GetMatrixInfoFromCPlusPlus(id, 2);
+                if (assemble_info != null)
+                {
+                    model["assemble"] = JObject.Parse(assemble_info)["assemble"];
+                }
+            }
+
+            root["TYPE"] = type_tag > 0 && type_tag < s_context_types.Length ? s_context_types[type_tag] : s_context_types[0];
+            root["ID"] = id;
+            root["NAME"] = model_node.Name;
+            root[id] = model;
             return root;
         }
         private int GetDOF(Link a_root_link)

@@ -47,6 +47,8 @@ namespace ZenlaRia
             Grid text_grid = new Grid();
             text_grid.Children.Add(context_manager.m_RichText);
             context_text_tab.Content = text_grid;
+            // Models exported from the assembly tree go into the scene file.
+            m_assemble_tree.m_layout_export_form.AddContextAction = context_manager.AddContextContent;
 
             m_simulator = new SimulatorPanel();
             simulator_popup.Child = m_simulator;

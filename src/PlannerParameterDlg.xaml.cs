@@ -254,6 +254,7 @@ namespace ZenlaRia
         private void _colorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
         {
             if (_colorPicker == null) return;
+            ToBackService();
         }
         #endregion
 

@@ -71,7 +71,7 @@ namespace ZenlaRia
             menuItem = new MenuItem() { Header = "添加到工位" }; menuItems.Items.Add(menuItem); root_menu_items.Add(1, menuItem);
             menuItem = new MenuItem() { Header = "回零位" }; menuItem.Click += BackToZeroModel; menuItems.Items.Add(menuItem); root_menu_items.Add(2, menuItem);
             menuItems.Items.Add(new Separator());
-            menuItem = new MenuItem() { Header = "设置零位", ToolTip = "修改模型的初始导入位置为当前状态" }; menuItem.Click += RestoreEntityLocation_Click; menuItems.Items.Add(menuItem);
+            menuItem = new MenuItem() { Header = "设置零位", ToolTip = "修改模型的初始导入位置为当前状态" }; menuItem.Click += SetZeroState; menuItems.Items.Add(menuItem);
             root_menu_items.Add(3, menuItem);
             menuItems.Items.Add(new Separator());
             menuItem = new MenuItem() { Header = "添加节点" }; menuItem.Click += this.AddLinkNode; menuItems.Items.Add(menuItem); root_menu_items.Add(4, menuItem);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -104,20 +105,28 @@ namespace ZenlaRia
     /// <summary>
     /// 导入模型实现
     /// </summary>
-    private void ImportModel_Click(object sender, RoutedEventArgs e)
+    private async void ImportModel_Click(object sender, RoutedEventArgs e)
     {
         // Import acts only on a leaf node that has JSON content.
         if (CurrentNode != null && CurrentNode.Children.Count == 0 && CurrentNode.jsData.HasValues)
         {
             this.DisItemContextPara(CurrentNode);
-            LoadAction(CurrentNode);
+            await LoadAction(CurrentNode);
             MainWindow.GetInstance().SynchronContext();
         }
     }
 
-    private void LoadAction(Node_Context node)
+    /// <summary>
+    /// Reads the model file the record names into the scene.
+    /// </summary>
+    private async Task LoadAction(Node_Context node)
     {
-
+        if (node.jsData["path"] == null)
+        {
+            return;
+        }
+        string filePath = node.jsData["path"].ToString().Replace("$(rootDir)", m_root_dir_name);
+        await Utility.LoadModelFromLocal(filePath);
     }
 
     /// <summary>

@@ -44,8 +44,7 @@ namespace ZenlaRia
             }
             set {
                  m_is_warning = value;
-                 // Only the brush name is raised, so bindings to WarrnningColor refresh. Nothing
-                 // is raised for IsWarning itself.
+                 // The value's foreground is bound to WarrnningColor.
                  NotifyPropertyChanged("WarrnningColor");
             }
         }
