@@ -68,9 +68,12 @@ namespace ZenlaRia
 
         public MainWindowRibbon Ribbon => ribbon;
 
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // The activation state is asked once; the service's reply reaches the about form.
+            // The back-end link logs its first connect through the UI thread, so its outcome is
+            // awaited off that thread before the activation state is asked, once; the service's
+            // reply reaches the about form.
+            await Task.Run(() => m_tcp_server.GetState());
             ribbon.GetAboutForm().SetActiveState();
         }
 
