@@ -110,11 +110,8 @@ namespace ZenlaRia
         /// </summary>
         public override void ClearModel()
         {
-            SelectedItems.Clear();
-            foreach (var category in Categories())
-            {
-                category.Children.Clear();
-            }
+            ClearLayoutModel();
+            GetPathNode()?.Children.Clear();
         }
 
         /// <summary>

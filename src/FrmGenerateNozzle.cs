@@ -33,9 +33,7 @@ namespace ZenlaRia
 
         public void ShowWindow()
         {
-            Proxyer.Instance.BeginCmd(CommandType.kGenerateNozzleCmd);
-            Owner = MainWindow.Instance;
-            Show();
+            ShowEditWindow(null);
         }
 
         public void ShowEditWindow(JObject data)
