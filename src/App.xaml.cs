@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using ZenlaRia.Commons;
 
@@ -11,6 +12,16 @@ namespace ZenlaRia
         protected override Window CreateShell()
         {
             return new MainWindow();
+        }
+
+        /// <summary>
+        /// The links' receive threads are foreground threads that block in Read: the process ends
+        /// with the application, their threads included.
+        /// </summary>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            base.OnExit(e);
+            Environment.Exit(e.ApplicationExitCode);
         }
     }
 }

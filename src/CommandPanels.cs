@@ -5,20 +5,24 @@ namespace ZenlaRia
 {
     /// <summary>
     /// A command panel of LeftFormManager's map that only runs its engine command: opening it
-    /// begins the command with the given data, and OK or Cancel ends it.
+    /// begins the command with the given data unless its caller has begun it already, and OK or
+    /// Cancel ends it. A panel with no command of its own ends the one its caller began.
     /// </summary>
     public class CommandPanel : UserControl, IBaseForm
     {
-        private readonly CommandType m_cmd;
+        private readonly CommandType? m_cmd;
 
-        protected CommandPanel(CommandType cmd)
+        protected CommandPanel(CommandType? cmd)
         {
             m_cmd = cmd;
         }
 
         public void InitializeParam(JObject data)
         {
-            Proxyer.Instance.BeginCmd(m_cmd, data);
+            if (m_cmd != null && !Proxyer.Instance.IsCurrentCmd(m_cmd.Value))
+            {
+                Proxyer.Instance.BeginCmd(m_cmd.Value, data);
+            }
         }
 
         public bool UpdateParam(string aname)
@@ -92,5 +96,21 @@ namespace ZenlaRia
     public class CADBaseModel : CommandPanel
     {
         public CADBaseModel() : base(CommandType.kCADModelCreateCmd) { }
+    }
+
+    /// <summary>
+    /// The face path planning panel (kAddFacePathCmd, kAddMultFacePathCmd), begun by its caller.
+    /// </summary>
+    public class FacePlan : CommandPanel
+    {
+        public FacePlan() : base(null) { }
+    }
+
+    /// <summary>
+    /// The robot system's tool editor (kEditSystemDataCmd), begun by its caller.
+    /// </summary>
+    public class RobotEdit : CommandPanel
+    {
+        public RobotEdit() : base(null) { }
     }
 }

@@ -42,10 +42,15 @@ namespace ZenlaRia
         }
 
         /// <summary>
-        /// The category node of an entity type, or null.
+        /// The category node of an entity type, or null; unclassified models (kNone) are filed
+        /// under the other models.
         /// </summary>
         public ModelItem GetLayoutNode(int type)
         {
+            if (type == (int)EntityNodeType.kNone)
+            {
+                return GetOtherModelNode();
+            }
             foreach (var category in Categories())
             {
                 if ((int)category.entity_type == type)

@@ -12,12 +12,13 @@ namespace ZenlaRia
     }
 
     /// <summary>
-    /// The press and release values of ButtonData.mouse_state.
+    /// The ButtonData.mouse_state values OCCViewer sends on a right release: down (1) for a plain
+    /// release, the menu click; up (0) for the release that closes a polygon selection.
     /// </summary>
     public static class MouseViewState
     {
-        public const int down = 0;
-        public const int up = 2;
+        public const int down = 1;
+        public const int up = 0;
     }
 
     /// <summary>

@@ -68,8 +68,8 @@ namespace ZenlaRia
         /// Explicitly 99, leaving room for more node types to be added before it.
         /// </summary>
         kPathEnd = 99,
-        kPrimitive,
-        kScrew,
+        kPrimitive = kNone,
+        kScrew = kBench,
     };
 
     public class LimitRange

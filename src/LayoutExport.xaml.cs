@@ -338,8 +338,6 @@ namespace ZenlaRia
                 GetModelLinks(child, a_links);
             }
         }
-        // The scene file's top-level entry of each model type (robot, track, workbench, tool).
-        private static readonly string[] s_context_types = { "Entity", "Robot", "Pedestal", "Workbench", "Tool" };
         /// <summary>
         /// Builds the current model's record for the scene file: "TYPE", "ID", "NAME" and, under
         /// the ID, the model's type, file path, links, degrees of freedom and, for a track or a
@@ -396,7 +394,8 @@ namespace ZenlaRia
                 }
             }
 
-            root["TYPE"] = type_tag > 0 && type_tag < s_context_types.Length ? s_context_types[type_tag] : s_context_types[0];
+            // The scene file's top entries: "Workbench" for a workbench, "Entity" for every other model.
+            root["TYPE"] = type_tag == (int)EntityNodeType.kBench ? "Workbench" : "Entity";
             root["ID"] = id;
             root["NAME"] = model_node.Name;
             root[id] = model;

@@ -393,6 +393,9 @@ namespace ZenlaRia
 
             CADBaseModel cad = new CADBaseModel();
             PanelMap.Add("CADBaseModel", new PanelAndData(cad, "基本模型创建"));
+
+            PanelMap.Add("FacePlan", new PanelAndData(new FacePlan(), "面轨迹规划"));
+            PanelMap.Add("RobotEdit", new PanelAndData(new RobotEdit(), "编辑工具"));
         }
         
         public void OPenForm(string name, JObject data = null)

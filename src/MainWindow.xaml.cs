@@ -36,6 +36,7 @@ namespace ZenlaRia
         DiologWindow m_progress = null;
         RedoAndUndoCmd m_redo = new RedoAndUndoCmd();
         DispatcherTimer m_timer = null;
+        bool m_has_system = false;
 
         public MainWindow()
         {
@@ -73,7 +74,7 @@ namespace ZenlaRia
             // The back-end link logs its first connect through the UI thread, so its outcome is
             // awaited off that thread before the activation state is asked, once; the service's
             // reply reaches the about form.
-            await Task.Run(() => m_tcp_server.GetState());
+            m_has_system = await Task.Run(() => m_tcp_server.GetState());
             ribbon.GetAboutForm().SetActiveState();
         }
 
@@ -81,6 +82,9 @@ namespace ZenlaRia
         {
             ribbon.TimmerUpdate();
             status_bar.UpdateComputerData();
+            // The point under the cursor in the 3-D view, {x, y, z}, when the engine has one.
+            JObject cursor = Proxyer.Instance.GetAppData("CursorPoint");
+            if (cursor != null) status_bar.SetXYZPostion(cursor);
             CAMFormView.Instance.UpdateCamData();
             docking.TimmerUpdate();
         }
@@ -135,11 +139,11 @@ namespace ZenlaRia
         }
 
         /// <summary>
-        /// Whether the link to the back-end service is up.
+        /// Whether the link to the back-end service came up, as settled on Loaded; false until then.
         /// </summary>
         public bool HasSystem()
         {
-            return m_tcp_server != null && m_tcp_server.GetState();
+            return m_has_system;
         }
 
         /// <summary>
@@ -214,17 +218,19 @@ namespace ZenlaRia
         }
 
         /// <summary>
-        /// A mouse release in the 3-D view goes to the open command panel; with none open, to the
-        /// assembly tree (picks, selection, its menu) and to the layout tree's menu.
+        /// A mouse release in the 3-D view goes to the assembly tree (picks, selection) and then to
+        /// the open command panel; with none open, to the assembly tree's menu and to the layout
+        /// tree's menu.
         /// </summary>
         public void MouseReleaseEvent(ButtonData data)
         {
+            GetAssembleTree().MouseRelease(data);
             if (docking.IsBussy())
             {
+                GetAssembleTree().UpdateSelectNode(data);
                 docking.OtherCmdUIMouseReleaseEvent(data);
                 return;
             }
-            GetAssembleTree().MouseRelease(data);
             if (ribbon.IsBussy()) return;
             GetAssembleTree().UpdateSelectNode(data);
             ContextEntityManager.Instance.ShowRightMenu(data);

@@ -254,7 +254,6 @@ namespace ZenlaRia
         private void _colorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
         {
             if (_colorPicker == null) return;
-            ToBackService();
         }
         #endregion
 
