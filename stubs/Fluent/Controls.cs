@@ -7,12 +7,10 @@ using System.Windows.Markup;
 
 namespace Fluent
 {
-    // Large: large icon above the header; Middle: small icon beside it; Small: small icon only.
+    // Large: large icon above the header.
     public enum RibbonControlSize
     {
         Large,
-        Middle,
-        Small,
     }
 
     public class Button : System.Windows.Controls.Button
@@ -132,7 +130,7 @@ namespace Fluent
             set { SetValue(HeaderProperty, value); }
         }
 
-        // Large: header above the box; Middle: header beside it; Small: no header.
+        // Large: header above the box.
         public RibbonControlSize Size
         {
             get { return (RibbonControlSize)GetValue(SizeProperty); }

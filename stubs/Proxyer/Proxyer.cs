@@ -1,5 +1,6 @@
 // Stands in for the native engine behind Proxyer (CAD kernel, planner, renderer): a plain stand-in
-// that remembers the command begun, accepts every parameter and answers every query with no data.
+// that remembers the command begun, accepts every parameter, answers its yes/no questions with true
+// and every query with no data.
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -32,7 +32,7 @@ namespace tainicom.TreeViewEx
             public List<Link> ChildrenLink { get; } = new List<Link>();
             // Hash indices of the parts the link moves.
             public List<ulong> motion_parts { get; } = new List<ulong>();
-            public JArray trsfSix { get; set; } = new JArray();
+            public JArray trsfSix { get; set; } = new JArray(0, 0, 0, 0, 0, 0);
             public double lower { get; set; }
             public double upper { get; set; }
             public double current_value { get; set; }

@@ -23,6 +23,7 @@ namespace tainicom.TreeViewEx
         object m_anchor;          // last item clicked without Shift, start of a Shift range
         object m_pending_single;  // selected item pressed without keys: made the only selection on release
         TreeViewExItem m_pressed; // item under a left press that may start a drag
+        bool m_dragging;          // true while this tree drags its nodes: it takes only its own
         Point m_press_point;
 
         public TreeViewEx()
@@ -110,8 +111,8 @@ namespace tainicom.TreeViewEx
                     SelectOnly(item);
                 m_anchor = item;
             }
-            if (!IsKeyboardFocusWithin)
-                Focus();
+            // An item press always takes focus, so an open rename box inside the tree loses it.
+            Focus();
         }
 
         protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e)
@@ -123,7 +124,7 @@ namespace tainicom.TreeViewEx
                 SelectOnly(container.m_item);
                 m_anchor = container.m_item;
             }
-            if (!IsKeyboardFocusWithin)
+            if (container != null || !IsKeyboardFocusWithin)
                 Focus();
         }
 
@@ -179,7 +180,9 @@ namespace tainicom.TreeViewEx
             if (!nodes.Contains(pressed))
                 return;
             m_pending_single = null;
+            m_dragging = true;
             DragDrop.DoDragDrop(this, new DataObject("Nodes", nodes), DragDropEffects.Move);
+            m_dragging = false;
         }
 
         protected override void OnDragOver(DragEventArgs e)
@@ -199,12 +202,13 @@ namespace tainicom.TreeViewEx
 
         // Near the top or bottom edge of a node whose parent allows inserting, the drop goes
         // between the parent's children (node = parent, index = insert position); elsewhere it
-        // goes onto the node if it allows dropping (index = -1).
+        // goes onto the node if it allows dropping (index = -1). Only nodes dragged from this tree
+        // are taken.
         bool DropTarget(DragEventArgs e, out BaseExItem node, out int index)
         {
             node = null;
             index = -1;
-            if (!e.Data.GetDataPresent("Nodes"))
+            if (!m_dragging || !e.Data.GetDataPresent("Nodes"))
                 return false;
             var container = VisualHelper.TryFindParent<TreeViewExItem>(e.OriginalSource as DependencyObject);
             var target = container?.m_item as BaseExItem;

@@ -55,26 +55,23 @@ namespace ICSharpCode.AvalonEdit.Document
                 char c = text[i];
                 if (c != '\r' && c != '\n')
                     continue;
-                lines.Add(new DocumentLine(lines.Count + 1, start, i - start));
+                lines.Add(new DocumentLine(start, i - start));
                 if (c == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
                     i++;
                 start = i + 1;
             }
-            lines.Add(new DocumentLine(lines.Count + 1, start, text.Length - start));
+            lines.Add(new DocumentLine(start, text.Length - start));
             return lines;
         }
     }
 
     public sealed class DocumentLine
     {
-        internal DocumentLine(int lineNumber, int offset, int length)
+        internal DocumentLine(int offset, int length)
         {
-            LineNumber = lineNumber;
             Offset = offset;
             Length = length;
         }
-
-        public int LineNumber { get; }
 
         // Offset of the line's first character in the document.
         public int Offset { get; }

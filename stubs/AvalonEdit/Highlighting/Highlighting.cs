@@ -1,5 +1,5 @@
 // Stand-in for AvalonEdit's highlighting registry (ICSharpCode.AvalonEdit.Highlighting):
-// definitions are kept and found by name and by file extension; nothing is coloured on screen.
+// definitions are kept and found by file extension; nothing is coloured on screen.
 using System;
 using System.Collections.Generic;
 
@@ -7,18 +7,16 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 {
     public interface IHighlightingDefinition
     {
-        string Name { get; }
     }
 
+    // What HighlightingLoader.Load takes to resolve references to other definitions.
     public interface IHighlightingDefinitionReferenceResolver
     {
-        IHighlightingDefinition GetDefinition(string name);
     }
 
     public class HighlightingManager : IHighlightingDefinitionReferenceResolver
     {
         private readonly object m_lock = new object();
-        private readonly Dictionary<string, IHighlightingDefinition> m_by_name = new Dictionary<string, IHighlightingDefinition>();
         private readonly Dictionary<string, IHighlightingDefinition> m_by_extension = new Dictionary<string, IHighlightingDefinition>(StringComparer.OrdinalIgnoreCase);
 
         public static HighlightingManager Instance { get; } = new HighlightingManager();
@@ -33,20 +31,12 @@ namespace ICSharpCode.AvalonEdit.Highlighting
                 throw new ArgumentNullException(nameof(highlighting));
             lock (m_lock)
             {
-                if (name != null)
-                    m_by_name[name] = highlighting;
                 if (extensions != null)
                 {
                     foreach (string extension in extensions)
                         m_by_extension[extension] = highlighting;
                 }
             }
-        }
-
-        public IHighlightingDefinition GetDefinition(string name)
-        {
-            lock (m_lock)
-                return name != null && m_by_name.TryGetValue(name, out var definition) ? definition : null;
         }
 
         public IHighlightingDefinition GetDefinitionByExtension(string extension)

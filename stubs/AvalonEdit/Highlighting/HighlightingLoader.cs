@@ -1,5 +1,5 @@
 // Stand-in for AvalonEdit's ICSharpCode.AvalonEdit.Highlighting.Xshd.HighlightingLoader: reads
-// an .xshd file's SyntaxDefinition name and its keyword words into a definition.
+// an .xshd file's SyntaxDefinition keyword words into a definition.
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -17,7 +17,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
             if (reader.NodeType != XmlNodeType.Element || reader.LocalName != "SyntaxDefinition")
                 throw new XmlException("Expected a SyntaxDefinition element, found '" + reader.LocalName + "'.");
 
-            string name = reader.GetAttribute("name");
             var words = new List<string>();
             using (XmlReader definition = reader.ReadSubtree())
             {
@@ -30,22 +29,17 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
                         definition.Read();
                 }
             }
-            return new XshdHighlightingDefinition(name, words);
+            return new XshdHighlightingDefinition(words);
         }
 
         private sealed class XshdHighlightingDefinition : IHighlightingDefinition
         {
-            public XshdHighlightingDefinition(string name, List<string> keywords)
+            public XshdHighlightingDefinition(List<string> keywords)
             {
-                Name = name;
                 Keywords = keywords.AsReadOnly();
             }
 
-            public string Name { get; }
-
             public IReadOnlyList<string> Keywords { get; }
-
-            public override string ToString() => Name;
         }
     }
 }
