@@ -1597,7 +1597,7 @@ namespace ZenlaRia
             }
             if ((dcontext.LinkAxes.trsfSix).Count != 6)
             {
-                dcontext.LinkAxes.trsfSix = new JArray(6) { 0 };
+                dcontext.LinkAxes.trsfSix = new JArray(0, 0, 0, 0, 0, 0);
             }
             SetSixTrsfUI(dcontext.LinkAxes.trsfSix);
 
@@ -1948,7 +1948,7 @@ namespace ZenlaRia
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // This reserves 305 pixels for the property panel below the tree.
-            assemble_treeView.Height = Height - 305;
+            assemble_treeView.Height = System.Math.Max(0, e.NewSize.Height - 305);
         }
 
         public void AddModelToAnother(Node_Assemble mdl,JObject install_info)

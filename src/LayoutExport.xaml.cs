@@ -221,6 +221,8 @@ namespace ZenlaRia
             // export.
             if (!await CheckLayoutModelType(layout)) return;
             string file_path = GetExportPath("layout",1);
+            // An empty path (the dialog cancelled) writes nothing.
+            await MainWindowRibbon.Instance.Export_Layout(file_path);
         }
 
         private string GetExportPath(string file_name,int type)
@@ -294,6 +296,7 @@ namespace ZenlaRia
                     JData = CreateCurrentModelContext(type, package, open_path);
                     Proxyer.Instance.SetCmdParam("ProgressData", "{ \"value\" : 100, \"info\" : \"导出成功\",\"title\" : \"导出场景\" }");
                 });
+                MainWindow.GetInstance().ShowProgressBar(false, false);
                 // The model's record goes into the scene file.
                 AddContextAction.Invoke(JData);
                 if (JData != null)

@@ -69,8 +69,11 @@ namespace ZenlaRia
                 {
                     return;
                 }
-                ContextMenu new_menu = m_menu_list[select_item_type];
-                new_menu.IsOpen = true;
+                // Item types with no menu of their own show none.
+                if (m_menu_list.TryGetValue(select_item_type, out ContextMenu new_menu))
+                {
+                    new_menu.IsOpen = true;
+                }
             }
         }
         /// <summary>
