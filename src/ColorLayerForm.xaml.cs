@@ -135,12 +135,13 @@ namespace ZenlaRia
         public static JArray ColorLayerToJObject(ColorPicker picker)
         {
             JArray data = new JArray();
-            // SelectedColor must hold a value here, because Value throws on a null colour; each
-            // byte is mapped back to 0..1, e.g. 255 / 255.0 = 1.0.
-            data.Add(picker.SelectedColor.Value.R / 255.0);
-            data.Add(picker.SelectedColor.Value.G / 255.0);
-            data.Add(picker.SelectedColor.Value.B / 255.0);
-            data.Add(picker.SelectedColor.Value.A / 255.0);
+            // An empty picker gives the default Color, as JObjectToColorLayer does for no data;
+            // each byte is mapped back to 0..1, e.g. 255 / 255.0 = 1.0.
+            Color color = picker.SelectedColor ?? new Color();
+            data.Add(color.R / 255.0);
+            data.Add(color.G / 255.0);
+            data.Add(color.B / 255.0);
+            data.Add(color.A / 255.0);
             return data;
         }
         /// <summary>

@@ -70,13 +70,13 @@ namespace ZenlaRia
         }
         /// <summary>
         /// Rounds to three decimals to match the F3 display, for example 12.34567 becomes 12.346;
-        /// m_axes must be set before this is called.
+        /// the axis value is written only for rows that have an axis (not the base or tool rows).
         /// </summary>
         public void SetValues(double d)
         {
             d = Math.Round(d, 3);
             DefinitionSlider.Value = d;
-            m_axes.current_value = d;
+            if (m_axes != null) m_axes.current_value = d;
         }
         private void DownButton_Click(object sender, RoutedEventArgs e)
         {

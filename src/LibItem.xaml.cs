@@ -93,11 +93,11 @@ namespace ZenlaRia
         public int SearchBtn(string SearchText)
         {
             //非叶子节点的情况，就直接向下逐层搜索，然后更新自己
-            if (m_ori_btns == null && m_sub_btn.Count > 0)
+            if (m_ori_btns == null)
             {
-                // The full button set is snapshotted on the first search, so later searches filter
-                // from the complete set, not from the last result; buttons added after this
-                // snapshot are not searched.
+                // The full button set, empty too, is snapshotted on the first search, so later
+                // searches filter from the complete set, not from the last result; buttons added
+                // after this snapshot are not searched.
                 List<MechanismBtn> rr = new List<MechanismBtn>();
                 foreach (var pair in m_sub_btn)
                 {

@@ -112,6 +112,21 @@ namespace ZenlaRia
             }
             private set { }
         }
-        public string labelName { get; set; }
+        private string m_label_name;
+        /// <summary>
+        /// The axis label, set after the DataContext is assigned, so it announces its change.
+        /// </summary>
+        public string labelName
+        {
+            get
+            {
+                return m_label_name;
+            }
+            set
+            {
+                m_label_name = value;
+                NotifyPropertyChanged("labelName");
+            }
+        }
     }
 }
