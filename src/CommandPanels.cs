@@ -5,8 +5,8 @@ namespace ZenlaRia
 {
     /// <summary>
     /// A command panel of LeftFormManager's map that only runs its engine command: opening it
-    /// begins the command with the given data unless its caller has begun it already, and OK or
-    /// Cancel ends it. A panel with no command of its own ends the one its caller began.
+    /// begins the command with the given data, and OK or Cancel ends it. A panel with no command
+    /// of its own ends the one its caller began.
     /// </summary>
     public class CommandPanel : UserControl, IBaseForm
     {
@@ -19,7 +19,7 @@ namespace ZenlaRia
 
         public void InitializeParam(JObject data)
         {
-            if (m_cmd != null && !Proxyer.Instance.IsCurrentCmd(m_cmd.Value))
+            if (m_cmd != null)
             {
                 Proxyer.Instance.BeginCmd(m_cmd.Value, data);
             }
@@ -68,14 +68,20 @@ namespace ZenlaRia
         public AutoGeneratePath() : base(CommandType.kAutoGenePathCmd) { }
     }
 
+    /// <summary>
+    /// The DWG path panel (kAddDwgPathCmd), begun by its caller.
+    /// </summary>
     public class DwgPathGene : CommandPanel
     {
-        public DwgPathGene() : base(CommandType.kAddDwgPathCmd) { }
+        public DwgPathGene() : base(null) { }
     }
 
+    /// <summary>
+    /// The mesh path panel (kAddMeshPathCmd), begun by its caller.
+    /// </summary>
     public class GeneCarMeshPath : CommandPanel
     {
-        public GeneCarMeshPath() : base(CommandType.kAddMeshPathCmd) { }
+        public GeneCarMeshPath() : base(null) { }
     }
 
     public class SimplyModel : CommandPanel
@@ -88,9 +94,12 @@ namespace ZenlaRia
         public AutoSplitCloudAndGenePath() : base(CommandType.kAutoGeneCloudPathCmd) { }
     }
 
+    /// <summary>
+    /// The taught path from face panel (kAddTeachedPathFromFace), begun by its caller.
+    /// </summary>
     public class GeneTeachedPathFromFace : CommandPanel
     {
-        public GeneTeachedPathFromFace() : base(CommandType.kAddTeachedPathFromFace) { }
+        public GeneTeachedPathFromFace() : base(null) { }
     }
 
     public class CADBaseModel : CommandPanel

@@ -178,8 +178,9 @@ namespace ZenlaRia
         }
 
         /// <summary>
-        /// Loads a dropped file: a layout or work path package loads itself completely (true);
-        /// a model is read into the scene and the caller synchronises afterwards (false).
+        /// Loads a dropped file: a layout or work path package replaces what it holds (true, the
+        /// drop stops there); a mechanism package or a model is added to the scene and the caller
+        /// goes on with the next file and synchronises afterwards (false).
         /// </summary>
         public async Task<bool> LoadFile(string path)
         {
@@ -191,7 +192,7 @@ namespace ZenlaRia
                     return await ribbon.ImportPath(path);
                 case ".hzmpkg":
                     await Utility.OnLoadEntity(path);
-                    return true;
+                    return false;
             }
             await Utility.LoadModelFromLocal(path);
             return false;

@@ -60,6 +60,7 @@ namespace ZenlaRia
                 case CommandType.kAddMeshPathCmd: name = "GeneCarMeshPath"; break;
                 case CommandType.kAddTeachedPathFromFace: name = "GeneTeachedPathFromFace"; break;
             }
+            MainWindowDocking.Instance.CancelCommandPanel();
             Proxyer.Instance.BeginCmd(type, data);
             MainWindowDocking.Instance.OpenCommandPanel(name, data);
         }

@@ -150,8 +150,8 @@ namespace ZenlaRia
             }
 
             // The last item is always Hide, appended in InitMouseMenu. Its header follows the
-            // node's current hide state.
-            if (a_node != null)
+            // node's current hide state. Types with no menu of their own have none to set.
+            if (a_node != null && m_menu_list.ContainsKey(resultType))
             {
                 (m_menu_list[resultType].Items[m_menu_list[resultType].Items.Count - 1] as MenuItem).Header = a_node.IsHideState ? "显示" : "隐藏";
             }
