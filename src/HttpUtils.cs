@@ -34,12 +34,13 @@ namespace ZenlaRia
                 req.ContentLength = postDataBytes.Length;
 
                 //写入要提交的参数
-                Stream outStream = req.GetRequestStream();
-                outStream.Write(postDataBytes, 0, postDataBytes.Length);
-                outStream.Close();
+                using (Stream outStream = req.GetRequestStream())
+                {
+                    outStream.Write(postDataBytes, 0, postDataBytes.Length);
+                }
 
                 //方法请求处理
-                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+                using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
                 using (Stream stream = response.GetResponseStream())
                 {
                     if (stream != null)
@@ -50,12 +51,13 @@ namespace ZenlaRia
                         }
                     }
                 }
-                response.Close();
-                // Abort runs only on success; if GetResponse throws, the response is never closed.
+                // Abort runs only on success.
                 req.Abort();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // An error status throws with the server's response, which is closed here.
+                (e as WebException)?.Response?.Close();
                 result = String.Empty;
             }
 

@@ -30,6 +30,8 @@ public class TcpServer
 
 	private int _port = 0;
 
+	private string _host = "127.0.0.1";
+
 	private bool m_state = true;
 
 	private bool m_is_running = false;
@@ -48,6 +50,7 @@ public class TcpServer
 
 	public TcpServer(string host, int port)
 	{
+		_host = host;
 		_port = port;
 		// This captures the context of the constructing thread, and Listen posts to it. Construct
 		// on the UI thread, or Post has no context to target.
@@ -94,6 +97,8 @@ public class TcpServer
 	public void Stop()
 	{
 		m_is_running = false;
+		// Closing the client ends the receive thread's blocked Read.
+		m_current_client?.Close();
 		if (m_listener_thread != null)
 		{
 			m_listener_thread.Join();
@@ -115,7 +120,7 @@ public class TcpServer
 		try
 		{
 			m_current_client = new TcpClient();
-			m_current_client.Connect("127.0.0.1", _port);
+			m_current_client.Connect(_host, _port);
 			while (LogListViewer.Instance == null)
 			{
 				Thread.Sleep(20);
@@ -132,9 +137,10 @@ public class TcpServer
 		}
 		catch (Exception ex)
 		{
-			LogListViewer.Instance.AddLogToBackServer(LoggerLevel.debug, ex.Message + ex.StackTrace.ToString());
-			LogListViewer.Instance.AddLogToBackServer(LoggerLevel.err, "\u8bf7\u5173\u95ed\u9632\u706b\u5899\u8bbe\u7f6e\uff0c\u786e\u4fdd\u8f6f\u4ef6\u6b63\u5e38\u8fd0\u884c");
 			m_is_running = false;
+			m_current_client.Close();
+			LogListViewer.Instance?.AddLogToBackServer(LoggerLevel.debug, ex.Message + ex.StackTrace.ToString());
+			LogListViewer.Instance?.AddLogToBackServer(LoggerLevel.err, "\u8bf7\u5173\u95ed\u9632\u706b\u5899\u8bbe\u7f6e\uff0c\u786e\u4fdd\u8f6f\u4ef6\u6b63\u5e38\u8fd0\u884c");
 		}
 	}
 
@@ -157,19 +163,28 @@ public class TcpServer
 		NetworkStream stream = client.GetStream();
 		byte[] array = new byte[102400];
 		int bytesRead = 0;
+		// Keeps a character split between two reads, and the text of a message not yet ended.
+		Decoder decoder = Encoding.UTF8.GetDecoder();
+		string pending = "";
 		while (m_is_running && client.Connected)
 		{
 			try
 			{
 				// One Read returns whatever bytes are available. A chunk can hold part of a
-				// message or several messages, and each chunk is queued as it is.
+				// message or several messages; each message, up to and with its suffix, is queued.
 				bytesRead = stream.Read(array, 0, array.Length);
 				if (bytesRead == 0)
 				{
 					break;
 				}
-				string data = Encoding.UTF8.GetString(array, 0, bytesRead);
-				m_message_queue.Enqueue(new TCPMessage(client, data));
+				char[] chars = new char[decoder.GetCharCount(array, 0, bytesRead)];
+				pending += new string(chars, 0, decoder.GetChars(array, 0, bytesRead, chars, 0));
+				int end;
+				while ((end = pending.IndexOf("#Systemhzcryp", StringComparison.Ordinal)) >= 0)
+				{
+					m_message_queue.Enqueue(new TCPMessage(client, pending.Substring(0, end + "#Systemhzcryp".Length)));
+					pending = pending.Substring(end + "#Systemhzcryp".Length);
+				}
 			}
 			catch (Exception ex)
 			{

@@ -84,8 +84,7 @@ namespace ZenlaRia
 			m_current_client = msg.client;
 			string message = msg.message;
 			LogListViewer.Instance.AddLogToBackServer(LoggerLevel.debug, message);
-			// Text after the first suffix is dropped, so each read must hold one whole command; a
-			// command split across reads is rejected as invalid.
+			// Text after the first suffix is dropped; the link hands on one message at a time.
 			int end_idx = message.IndexOf(_suffix);
 			if (end_idx < 0)
 			{
@@ -114,7 +113,11 @@ namespace ZenlaRia
 
 		void Execute(JObject json_cmd)
 		{
-			int cmd_type = int.Parse(json_cmd["Cmd"].ToString());
+			if (!int.TryParse(json_cmd["Cmd"]?.ToString(), out int cmd_type))
+			{
+				LogListViewer.Instance.AddLogToBackServer(LoggerLevel.err, "不合法的 TCP 命令：" + json_cmd);
+				return;
+			}
 			// Command codes at or above UnityPlan go to the 3D view handler, so that range must
 			// stay above the HMI codes.
 			if((cmd_type) >= (int)MMConst.PlanHMICmd.UnityPlan)

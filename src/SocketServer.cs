@@ -82,6 +82,8 @@ namespace ZenlaRia
             {
                 int receiveCount = 0;
                 string lastCmdBuffer = "";
+                // Keeps the bytes of a character split between two reads until the rest arrives.
+                System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                 while (true)
                 {
                     try
@@ -91,9 +93,8 @@ namespace ZenlaRia
                         // mean the connection is gone. On the 12th such read in a row the loop
                         // exits without closing the socket.
                         int rec = mSocket.Receive(message, SocketFlags.None);
-                        // A UTF-8 character split across two 1024-byte reads decodes as
-                        // replacement characters.
-                        string currentCmd = System.Text.Encoding.UTF8.GetString(message, 0, rec);
+                        char[] chars = new char[decoder.GetCharCount(message, 0, rec)];
+                        string currentCmd = new string(chars, 0, decoder.GetChars(message, 0, rec, chars, 0));
                         if (receiveCount > 10)
                         {
                             lastCmdBuffer = "";

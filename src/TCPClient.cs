@@ -83,7 +83,7 @@ namespace ZenlaRia
 			// Bytes 5 and 6 carry the total frame length, which replaces the count actually read;
 			// the last two bytes are left out of the copy.
 			datalen = BitConverter.ToUInt16(buffer, 5);
-			if (datalen < 9 || datalen > buffer.Length)
+			if (datalen < 9 || datalen > msg.byteLength)
 				return;
 			byte[] real_data = new byte[datalen];
 			Array.Copy(buffer, real_data, datalen - 2);
@@ -207,9 +207,7 @@ namespace ZenlaRia
 				byte[] real_data = new byte[index];
 				Array.Copy(bytes, real_data, index);
 				NetworkStream stream = m_current_client.GetStream();
-				// The write is not awaited, so the send can still be running when this method
-				// returns.
-				stream.WriteAsync(real_data, 0, real_data.Length);
+				stream.Write(real_data, 0, real_data.Length);
 			}
 		}
 
@@ -226,6 +224,7 @@ namespace ZenlaRia
 		private bool m_is_running = false;
 		private TcpClient m_current_client = null;
 		private int _port = 0;
+		private string _host = "127.0.0.1";
 		private bool m_state = true;
 		private SynchronizationContext m_syn_context;
 		private ConcurrentQueue<TCPMessage> m_message_queue;
@@ -245,6 +244,7 @@ namespace ZenlaRia
 
 		public HzTcpClient(string host, int port)
 		{
+			_host = host;
 			_port = port;
 			m_syn_context = SynchronizationContext.Current;
 			m_handler = new MessageHandlerBase();
@@ -289,6 +289,8 @@ namespace ZenlaRia
 		public void Stop()
 		{
 			m_is_running = false;
+			// Closing the client ends the receive thread's blocked Read.
+			m_current_client?.Close();
 			if (m_listener_thread != null)
 			{
 				m_listener_thread.Join();
@@ -311,7 +313,7 @@ namespace ZenlaRia
 				try
 				{
 					m_current_client = new TcpClient();
-					m_current_client.Connect("127.0.0.1", _port);
+					m_current_client.Connect(_host, _port);
 
 					// Waits for the log viewer to exist before posting the connect message to the
 					// UI context.
@@ -338,6 +340,8 @@ namespace ZenlaRia
 				catch (Exception ex)
 				{
 					m_is_running = false;
+					m_current_client.Close();
+					LogListViewer.Instance?.AddLogToBackServer(LoggerLevel.debug, ex.Message + ex.StackTrace);
 				}
 				break;
 			}
@@ -353,7 +357,7 @@ namespace ZenlaRia
 				string str_buf = obj.ToString() + "#HzUnity";
 				byte[] send_bytes = Encoding.Default.GetBytes(str_buf);
 				byte[] send_head = BitConverter.GetBytes(send_bytes.Length);
-				stream.WriteAsync(send_head, 0, send_head.Length);
+				stream.Write(send_head, 0, send_head.Length);
 				// The returned task is not awaited, so this adds no delay between the prefix and
 				// the body.
 				Task.Delay(30);
@@ -368,6 +372,8 @@ namespace ZenlaRia
 			NetworkStream stream = client.GetStream();
 			byte[] buffer = new byte[1024 * 10];
 			int byte_read = 0;
+			// Bytes read but not handed on yet: a read can hold part of a message or several.
+			byte[] pending = new byte[0];
 			while (m_is_running && client.Connected)
 			{
 				try
@@ -377,10 +383,16 @@ namespace ZenlaRia
 					{
 						break;
 					}
-					string message = System.Text.Encoding.UTF8.GetString(buffer, 0, byte_read);
-					// Each raw read becomes one queued message with no reassembly; the handler
-					// thread consumes the queue.
-					m_message_queue.Enqueue(new TCPMessage(client, message));
+					pending = pending.Concat(buffer.Take(byte_read)).ToArray();
+					// Each message is a 4-byte length prefix followed by that many bytes, as Send
+					// writes them; the handler thread consumes the queue.
+					while (pending.Length >= 4 && pending.Length - 4 >= BitConverter.ToUInt32(pending, 0))
+					{
+						int length = (int)BitConverter.ToUInt32(pending, 0);
+						string message = System.Text.Encoding.UTF8.GetString(pending, 4, length);
+						m_message_queue.Enqueue(new TCPMessage(client, message));
+						pending = pending.Skip(4 + length).ToArray();
+					}
 				}
 				catch (Exception ex)
 				{
@@ -510,6 +522,8 @@ namespace ZenlaRia
 				catch (Exception ex)
 				{
 					m_is_running = false;
+					m_current_client.Close();
+					LogListViewer.Instance?.AddLogToBackServer(LoggerLevel.debug, ex.Message + ex.StackTrace);
 				}
 				break;
 			}
@@ -573,12 +587,12 @@ namespace ZenlaRia
 						break;
 					}
 
-					// After a failed read, the previous tcpmsg is handled again.
 					tcpmsg = new TCPMessage(m_current_client, buffer, byte_read);
 				}
 				catch (Exception ex)
 				{
 					LogListViewer.Instance.AddLogToBackServerAndWarrningMessageBox($"服务端连接中断:{ex}");
+					continue;
 				}
 				if (byte_read != 1024)
 				{

@@ -107,5 +107,29 @@ namespace ZenlaRia.Tests
             socket.Send(Encoding.UTF8.GetBytes("{\"Cmd\":1}#CTM"));
             Assert.Equal("PostReconstructionRes", (string)ReadReply(socket)["method"]);
         }
+
+        [Fact]
+        public void CharacterSplitAcrossReadsArrivesWhole()
+        {
+            // The server prints each command it receives; the split falls inside the first character.
+            const string head = "{\"Cmd\":1,\"name\":\"";
+            byte[] frame = Encoding.UTF8.GetBytes(head + "焊缝\"}#CTM");
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(log));
+            try
+            {
+                using var socket = Connect();
+                socket.Send(frame, 0, head.Length + 1, SocketFlags.None);
+                Thread.Sleep(100);
+                socket.Send(frame, head.Length + 1, frame.Length - head.Length - 1, SocketFlags.None);
+                ReadReply(socket);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("焊缝", log.ToString());
+        }
     }
 }
