@@ -343,7 +343,7 @@ namespace ZenlaRia
             {
                 if (node.NodeType == "Axes")
                     node = (Node_Assemble)node.Children[0];
-                else if (((Node_Assemble)node.ParentNode).NodeType == "Axes")
+                else if (node.ParentNode != null && ((Node_Assemble)node.ParentNode).NodeType == "Axes")
                     node = (Node_Assemble)node.ParentNode.Children[0];
                 else
                     return;
@@ -1155,7 +1155,7 @@ namespace ZenlaRia
                     // is sent as the single index 0.
                     if (lists[i].m_hash_index == 0)
                     {
-                        hash_indice[0] = 0;
+                        hash_indice = new ulong[1];
                         parts_count = 1;
                         break;
                     }
@@ -2229,6 +2229,7 @@ namespace ZenlaRia
 
 
                     List<Node_Assemble> links = new List<Node_Assemble>();
+                    int pair_index = -1;
 
                     GetAllInstallPosFromLinks(ref links, root);
                     for (int i = 0; i < links.Count; i++)
@@ -2244,7 +2245,7 @@ namespace ZenlaRia
                             // The index is read before the item is added below, so it points at
                             // the item about to be added. That item is the current partner of the
                             // pair.
-                            combox_coupl.SelectedIndex = combox_coupl.Items.Count;
+                            pair_index = combox_coupl.Items.Count;
                             coupled_factor.Value = couple_pair.ratio;
                         }
                         else if (root.GetPairCoupled(link_hash) != null)
@@ -2260,6 +2261,7 @@ namespace ZenlaRia
                         it.DataContext = link_hash;
                         this.combox_coupl.Items.Add(it);
                     }
+                    combox_coupl.SelectedIndex = pair_index;
                     if (combox_coupl.SelectedIndex == -1)
                     {
                         combox_coupl.SelectedIndex = 0;

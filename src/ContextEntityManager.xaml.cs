@@ -803,6 +803,8 @@ namespace ZenlaRia
         private void ItemMouseUp(object sender, MouseButtonEventArgs e)
         {
             _isMouseDown = false;
+            // A press that began outside the items has no dragged item to put back.
+            if (view_item == null) return;
             view_item.RenderTransform = last_trans_pos;
             view_item.ReleaseMouseCapture();
             view_item = null;
@@ -810,21 +812,22 @@ namespace ZenlaRia
         }
         private void _treeView_MouseMove(object sender, MouseEventArgs e)
         {
-            if (m_scrollViewer == null)
+            // Only a dragged item scrolls the view.
+            if (!_isMouseDown)
             {
                 return;
             }
 
             var position = e.GetPosition(this);
-            // Within 20 pixels of either edge, the view scrolls while the pointer moves. Both
-            // branches pass false, so both edges scroll up.
+            // Within 20 pixels of either edge, the view scrolls while the pointer moves: up at the
+            // top edge, down at the bottom edge.
             if (position.Y < 20)
             {
                 this.ScrollingOnMainThread(false);
             }
             else if (position.Y > _treeView.ActualHeight - 20)
             {
-                this.ScrollingOnMainThread(false);
+                this.ScrollingOnMainThread(true);
             }
         }
         private void ScrollingOnMainThread(object obj)

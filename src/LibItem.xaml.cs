@@ -73,16 +73,13 @@ namespace ZenlaRia
             if (is_leaf_node)
             {
                 // A leaf with no matches hides itself, and the caller counts zero from it so the
-                // parent can hide too.
+                // parent can hide too; one with matches shows again after an earlier empty search.
                 panel_lib.Children.Clear();
                 foreach (var btn in list)
                 {
                     AddBtn(btn);
                 }
-                if (list.Count == 0)
-                {
-                    Visibility = Visibility.Collapsed;
-                }
+                Visibility = list.Count == 0 ? Visibility.Collapsed : Visibility.Visible;
             }
         }
         /// <summary>
@@ -130,10 +127,7 @@ namespace ZenlaRia
                     }
                 }
                 //其下没有节点，并且当前是搜索有结果则阉掉自己
-                if(m_item_count == 0 && isSearch)
-                {
-                    Visibility = Visibility.Collapsed;
-                }
+                Visibility = m_item_count == 0 && isSearch ? Visibility.Collapsed : Visibility.Visible;
                 return m_item_count;
             }
             else

@@ -106,11 +106,11 @@ namespace ZenlaRia
             if (m_data != null && m_data["Path"]!= null)
             {
                 string path = MechanismLibForm.m_root_path + (string)m_data["Path"];
-                // A missing file is logged as critical, but loading is still attempted with the
-                // same path.
+                // A missing file is logged as critical and nothing is loaded.
                 if (!File.Exists(path))
                 {
                     LogListViewer.Instance.AddLogToBackServer(LoggerLevel.critical, "装置库数据异常，找不到当前模型数据，请检查重试!");
+                    return;
                 }
 
                 await Utility.OnLoadEntity(path);

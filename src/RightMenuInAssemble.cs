@@ -182,6 +182,7 @@ namespace ZenlaRia
         }
         private void SplitShape(object sender, RoutedEventArgs e)
         {
+            if (GetTree().GetSelectItems().Count == 0) return;
             // Kept in a local so the split results are added to the same root after InitialState
             // resets the tree.
             BaseExItem rootModelNode = AssembleTree.CurrentNode.rootModelNode;
@@ -263,7 +264,7 @@ namespace ZenlaRia
             JObject requestParams = AssembleTree.GetCurrentNodeJson();
             if (requestParams != null)
             {
-                requestParams["HideState"] = true;
+                requestParams["HideState"] = !AssembleTree.CurrentNode.IsHideState;
                 requestParams = Proxyer.Instance.SetAndGetCmdParam("SetShpState", requestParams.ToString());
                 if (requestParams != null)
                 {
@@ -584,8 +585,7 @@ namespace ZenlaRia
                     sub_mdls_menu_items[1].Visibility = Visibility.Collapsed;
                     sub_mdls_menu_items[6].Visibility = Visibility.Collapsed;
                 }
-                // The caption follows the node's current state, while the handler always sends
-                // HideState as true.
+                // The caption follows the node's current state, which the handler flips.
                 sub_mdls_menu_items[7].Header = cur.IsHideState?"显示":"隐藏";
                 return NodeType.kSubMdl;
             }

@@ -604,8 +604,8 @@ namespace ZenlaRia
             LeftFormManager.Instance.OPenForm("PathManuEdit", json_data);
         }
         /// <summary>
-        /// Sends a request with HideState set to true. The node's state is then taken from the
-        /// reply, so a refused request leaves it unchanged.
+        /// Sends a request that flips the current node's HideState. The node's state is then taken
+        /// from the reply, so a refused request leaves it unchanged.
         /// </summary>
         void HideNode(object sender, RoutedEventArgs e)
         {
@@ -635,7 +635,7 @@ namespace ZenlaRia
                         JObject json_data = AssembleTree.GetCurrentNodeJson();
                         if (json_data != null)
                         {
-                            json_data["HideState"] = true;
+                            json_data["HideState"] = !AssembleTree.CurrentNode.IsHideState;
                             json_data = Proxyer.Instance.SetAndGetCmdParam("SetShpState",
                                 json_data.ToString());
                             if (json_data != null)

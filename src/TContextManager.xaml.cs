@@ -255,11 +255,10 @@ namespace ZenlaRia
     public void AddContextData(string aJobj)
     {
       this.m_TextContent.Text = aJobj;
-      // Adding after an undo drops the redo entries from m_stackIndex on, so the current entry is
-      // removed too.
+      // Adding after an undo drops the redo entries after m_stackIndex; the current entry stays.
       if (this.m_stackIndex < this.m_contextData.Count - 1)
       {
-        this.m_contextData.RemoveRange(this.m_stackIndex, this.m_contextData.Count - this.m_stackIndex);
+        this.m_contextData.RemoveRange(this.m_stackIndex + 1, this.m_contextData.Count - this.m_stackIndex - 1);
       }
       // Caps the history at about six entries by dropping the oldest before adding.
       if (this.m_contextData.Count > 5)
@@ -312,7 +311,7 @@ namespace ZenlaRia
           {
 
           // With an empty scene file the user file becomes the scene; if that file is missing too,
-          // m_json_context stays null and the loop below throws.
+          // there is nothing to load.
           m_json_context = context_own;
           }
 
@@ -322,13 +321,14 @@ namespace ZenlaRia
         LogListViewer.LogTryExceptionMessage(e);
         return;
       }
+      if (m_json_context == null) return;
       foreach (var item in m_json_context.Children())
       {
         JProperty ib = item.ToObject<JProperty>();
         Node_Context node = new Node_Context(viewModel, null, null) {name = ib.Name.ToString() , jsData = ib.Value,ID =ib.Name.ToString()};//设置显示的name为Name属性 
-        // When the user file is present, each top-level name in the scene must also exist there,
-        // or the dictionary lookup throws; an empty user file passes null so no merge happens.
-        IterateEveryNode(node, node, ib.Value, curr_own_dict.Count > 0 ? curr_own_dict[ib.Name].Value:null);
+        // A top-level name the user file lacks, or an empty user file, passes null so no merge
+        // happens.
+        IterateEveryNode(node, node, ib.Value, curr_own_dict.TryGetValue(ib.Name, out JProperty own) ? own.Value : null);
       }
       // Writes the merged result back to both files, so the scene file and the user file end up
       // identical after every load.
@@ -418,7 +418,7 @@ namespace ZenlaRia
                     // Once one named child has been met, no later sibling recurses; named entries
                     // are treated as leaf model records.
                     if (!hasName)
-                        IterateEveryNode(aRootModel, node, ib.Value,( order_jproper.Count  >0 ? order_jproper[i++].Value :null));
+                        IterateEveryNode(aRootModel, node, ib.Value,( order_jproper.Count > i ? order_jproper[i++].Value :null));
           }
         }
                 // Remaining user entries are added to the tree and the scene JSON; for a Workbench
