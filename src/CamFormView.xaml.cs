@@ -235,6 +235,7 @@ namespace ZenlaRia
             {
                 this.viewModel.m_cur_form = new CAMFormViewModel.FormArmJoint();
                 list_view.Children.Clear();
+                liner_control.Children.Clear();
                 this.g_name.Header = "机器人";
             }
             this.viewModel.m_form_map.Remove(name);

@@ -151,6 +151,7 @@ namespace ZenlaRia
 
             Layer = new DrawingVisual();
             visuals.Add(Layer);
+            AddVisualChild(Layer);
         }
 
         public List<Point> SetupData(JObject a_data, bool a_redraw = true)
@@ -242,7 +243,6 @@ namespace ZenlaRia
             y_scale = (RenderSize.Height - Bottom) / (Top_Val_Max - Top_Val_Min);
             // All samples are spread over 780 px. With 40 samples each step is 780 / 39 = 20 px.
             x_scale = 780.0 / (list_points_colli.Count - 1);
-            offset_x = 0;
             Matrix m2 = new Matrix();
             // Flips y about the middle of the control, so larger values are drawn higher up.
             m2.ScaleAt(1, -1, 0, RenderSize.Height / 2);
@@ -330,9 +330,9 @@ namespace ZenlaRia
             {
                 // Each step draws the segment from sample i to i + 1, so the loop stops one sample
                 // before the end.
-                for (var i = (int)(offset_x); i < list_points_colli.Count - 1; i += 1)
+                for (var i = (int)(offset_x / x_scale); i < list_points_colli.Count - 1; i += 1)
                 {
-                    if (i > offset_x + RenderSize.Width)
+                    if (i * x_scale > offset_x + RenderSize.Width)
                     {
                         break;
                     }
@@ -371,7 +371,8 @@ namespace ZenlaRia
 
                 // The curve uses whichever pen the last sample segment chose, so its colour
                 // follows the validity of the last drawn sample.
-                dc.DrawGeometry(Brushes.Transparent, stroke, MakeCurve(draw_pnts, 1).Data);
+                // With fewer than two key points there is no curve to draw.
+                dc.DrawGeometry(Brushes.Transparent, stroke, MakeCurve(draw_pnts, 1)?.Data);
 
             }
 

@@ -84,6 +84,8 @@ namespace ZenlaRia
             // The 100% value stays visible for about 300 ms before the window is hidden; the wait
             // runs off the UI thread, so the UI stays responsive.
             await System.Threading.Tasks.Task.Run(() => System.Threading.Thread.Sleep(300));
+            // A progress started during the wait keeps its window and bar.
+            if (m_timer.Enabled) return;
             this.Hide();
             // The bar is reset after hiding so the next Show does not briefly show a full bar.
             UpdateInfo("", 0, "");

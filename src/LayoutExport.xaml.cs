@@ -597,9 +597,10 @@ namespace ZenlaRia
                 if (!flag && bench.Children.Count > 0) {
                     LogListViewer.Instance.AddLogToBackServerAndWarrningMessageBox("当前机器人装置的 工作台 节点不为空节点，需要手动清空，再进行装置类型切换", "");
                     update = false;
-                    // This forces the selection back to robot (index 1), because the workbench
-                    // node could not be dropped.
+                    // This forces the selection back to robot (index 1), and shows its panel again,
+                    // because the workbench node could not be dropped.
                     Combox_modelType.SelectedIndex = 1;
+                    this.robot_panel.Visibility = System.Windows.Visibility.Visible;
                     update = true;
                 }
             }

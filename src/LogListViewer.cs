@@ -29,7 +29,7 @@ namespace ZenlaRia
         {
             // Builds the text shown in the event log, the dialog and the backend from the same
             // message and stack trace.
-            string? str = "An unhandled exception just occurred: " + exception.Message + exception.StackTrace.ToString();
+            string? str = "An unhandled exception just occurred: " + exception.Message + exception.StackTrace?.ToString();
             EventLog.WriteEntry("ZenlaRia", "发生异常: " + str, EventLogEntryType.Error);
             MessageBox.Show(str, "Exception Sample", MessageBoxButton.OK, MessageBoxImage.Hand);
             if (Instance != null)

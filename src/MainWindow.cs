@@ -287,7 +287,7 @@ namespace ZenlaRia
                 // The temporary Control is built with the form's Parent as its parent, so
                 // PointToScreen maps the mouse location through that parent's client origin rather
                 // than the form's own.
-                System.Windows.Forms.Control control = new System.Windows.Forms.Control((sender as System.Windows.Forms.Form).Parent, "");
+                using System.Windows.Forms.Control control = new System.Windows.Forms.Control((sender as System.Windows.Forms.Form).Parent, "");
                 System.Drawing.Point temp = control.PointToScreen(e.Location);
                 m_popup.HorizontalOffset = temp.X + 10;
                 // The popup sits 10 pixels right of the cursor and 30 pixels above it, or 60 above
@@ -317,9 +317,8 @@ namespace ZenlaRia
             object o
         ) {
             // Equality looks only at the panel reference, so two entries holding the same panel
-            // with different data or header compare equal; Equals compares the panel with the
-            // other object itself, not with its panel field.
-            return panael == o;
+            // with different data or header compare equal.
+            return o is PanelAndData other && panael == other.panael;
         }
         public override int GetHashCode()
         {
@@ -728,7 +727,7 @@ namespace ZenlaRia
         const UInt32 SWP_SHOWWINDOW = 0x0040;
 
         const int GWL_STYLE = (-16);
-        const int WS_POPUP = 0x800000;
+        const int WS_POPUP = unchecked((int)0x80000000);
         const int WS_CHILD = 0x400000;
 
 

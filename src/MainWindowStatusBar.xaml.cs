@@ -101,7 +101,8 @@ namespace ZenlaRia
                             call_back_cnt++;
                         }
                         // PS CPU 的显示部分
-                        if (sensor.SensorType == SensorType.Load && sensor.Name == "CPU Total")
+                        // As for memory, a load sensor with no value keeps the previous text.
+                        if (sensor.SensorType == SensorType.Load && sensor.Name == "CPU Total" && sensor.Value != null)
                         {
                             // The load text turns orange above 20 %.
                             CPU.Foreground = sensor.Value > 20 ? worrning_color : normal_color;

@@ -403,6 +403,8 @@ namespace ZenlaRia
             // Redraws the 3D view to wipe the previous preview before drawing on top of it. With
             // draw false, nothing is drawn after the wipe.
             Proxyer.GetProxy().UpdateView();// clear up old rectangle
+            // Each call makes a new Graphics, so the one of the previous call is released first.
+            gr?.Dispose();
             gr = CreateGraphics();  // create graphics - g has to be defined as a global variable
 
             Pen aPen = null;
@@ -435,6 +437,8 @@ namespace ZenlaRia
             Color transColor = Color.FromArgb(50, Color.Blue); // 50不透明度
             SolidBrush transBrush = new SolidBrush(transColor);
             gr.FillPolygon(transBrush, rect.ToArray());
+            transBrush.Dispose();
+            aPen.Dispose();
         }
         // 绘制方框 由于两帧间隔显示，会导致闪烁的问题 , Qt原本的方案
         private void DrawRectangle(bool draw)
@@ -443,6 +447,8 @@ namespace ZenlaRia
                 return;
 
             Proxyer.GetProxy().UpdateView();// clear up old rectangle
+            // Each call makes a new Graphics, so the one of the previous call is released first.
+            gr?.Dispose();
             gr = CreateGraphics();  // create graphics - g has to be defined as a global variable
 
             Pen aPen = null;
@@ -473,6 +479,8 @@ namespace ZenlaRia
             Color transColor = Color.FromArgb(50, Color.Blue); // 50不透明度
             SolidBrush transBrush = new SolidBrush(transColor);
             gr.FillRectangle(transBrush, xmin, ymin, Math.Abs(myXmax - myXmin), Math.Abs(myYmax - myYmin));
+            transBrush.Dispose();
+            aPen.Dispose();
 
             myRectDownX = Math.Max(myXmin, myXmax);
             myRectDownY = Math.Max(myYmin, myYmax);

@@ -646,6 +646,8 @@ namespace ZenlaRia
 			{
 				Proxyer.Instance.SetCmdParam("Stop");
 				this.UpdateSimuData();
+				// A simulation reported completed has already restored the panel and the selection.
+				if (!simulator_state) return;
 				this.simulation_btn.Content = "模拟";
 				this.simulation_ima.Source = image_simu;
 				simulator_state = false;

@@ -11,6 +11,9 @@ namespace ZenlaRia
 {
     public partial class ParameterForm : Window
     {
+        // Set while LoadParameter fills the controls, so the selection handlers send nothing.
+        bool m_loading = false;
+
         // 构造函数
         public ParameterForm()
         {
@@ -37,7 +40,7 @@ namespace ZenlaRia
             LoadParameter();
             Title = "全局参数设置";
             // Both combo boxes push the whole settings object to the backend on every selection
-            // change, including changes made by LoadParameter.
+            // change, except changes made by LoadParameter.
             face_display_mode.SelectionChanged += FaceDisplayModeSelectionChanged;
             anti_aliasing.SelectionChanged += FaceDisplayModeSelectionChanged;
         }
@@ -56,6 +59,7 @@ namespace ZenlaRia
         // 面片显示模式改变事件
         private void FaceDisplayModeSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (m_loading) return;
             ToBackService();
         }
 
@@ -86,6 +90,7 @@ namespace ZenlaRia
                 // reset.
                 return;
             }
+            m_loading = true;
 
             #region 机器人基本参数
 
@@ -120,11 +125,12 @@ namespace ZenlaRia
             anti_aliasing.SelectedIndex = (bool)config_data["anti_aliasing"] ? 0 : 1;
 
             import_unit.Value = (double)config_data["import_unit"];
+            simply_max_time.Value = (double)config_data["simply_max_time"];
 
             is_auto_placement.IsChecked = (bool)config_data["is_auto_placement"];
 
-            // r_speed and p_speed are read as four-element arrays in the order mv, ma, cv, ca,
-            // matching the arrays written back.
+            // r_speed, p_speed and b_speed are read as four-element arrays in the order mv, ma,
+            // cv, ca, matching the arrays written back.
             joint_mv.Value = (double)config_data["r_speed"][0];
             joint_ma.Value = (double)config_data["r_speed"][1];
             joint_cv.Value = (double)config_data["r_speed"][2];
@@ -134,6 +140,11 @@ namespace ZenlaRia
             ex_ma.Value = (double)config_data["p_speed"][1];
             ex_cv.Value = (double)config_data["p_speed"][2];
             ex_ca.Value = (double)config_data["p_speed"][3];
+
+            p_mv.Value = (double)config_data["b_speed"][0];
+            p_ma.Value = (double)config_data["b_speed"][1];
+            p_cv.Value = (double)config_data["b_speed"][2];
+            p_ca.Value = (double)config_data["b_speed"][3];
 
             job_TCP.Value = (double)config_data["job_line_speed"];
             move_TCP.Value = (double)config_data["move_line_speed"];
@@ -149,6 +160,7 @@ namespace ZenlaRia
             save_view_dir.SelectedIndex = (Int32)config_data["save_view_dir"];
             quick_solve.IsChecked = (bool)config_data["quick_solve"];
             is_running_collisioned.IsChecked = (bool)config_data["is_running_collisioned"];
+            m_loading = false;
 
             #endregion 机器人基本参数
         }
@@ -220,8 +232,6 @@ namespace ZenlaRia
             #region 机器人参数
             tmp_config_json["r_speed"] = new JArray() { joint_mv.Value, joint_ma.Value, joint_cv.Value, joint_ca.Value };
             tmp_config_json["p_speed"] = new JArray() { ex_mv.Value, ex_ma.Value, ex_cv.Value, ex_ca.Value };
-            // b_speed is written here but is not read back in LoadParameter, so p_mv to p_ca keep
-            // whatever values they already hold.
             tmp_config_json["b_speed"] = new JArray() { p_mv.Value, p_ma.Value, p_cv.Value, p_ca.Value };
 
             #endregion 机器人参数

@@ -266,7 +266,7 @@ namespace ZenlaRia
                 {
                     continue;
                 }
-                if (lineText.StartsWith("//"))
+                if (lineText.TrimStart().StartsWith("//"))
                 { 
                     continue;
                 }

@@ -75,8 +75,7 @@ namespace ZenlaRia
             }
             set
             {
-                // The stored limit is pulled in by the tolerance, so setting max to 100 stores 90.
-                max_ = value - error_tol_;
+                max_ = value;
             }
         }
         public double min
@@ -87,14 +86,13 @@ namespace ZenlaRia
             }
             set
             {
-                // Setting min to -100 stores -90, so min_error reads -80.
-                min_ = value + error_tol_;
+                min_ = value;
             }
         }
 
         /// <summary>
-        /// The tolerance is taken off again on read: with max set to 100, max_error is 80. Before
-        /// any set it is 90.
+        /// The tolerance is taken off on read: with max set to 100, as before any set, max_error is
+        /// 90.
         /// </summary>
         public double max_error
         {

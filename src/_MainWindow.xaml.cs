@@ -47,8 +47,9 @@ namespace ZenlaRia
 
         /// <summary>
         /// The editable text box exists only after the template is applied, so it is looked up
-        /// here. ItemsSource is also captured here as the full list to filter. A list assigned
-        /// after Loaded is not picked up as that full list.
+        /// here. ItemsSource is also captured here as the full list to filter, unless a search
+        /// holds a filtered list in its place. A list assigned after Loaded is not picked up as
+        /// that full list until the next Loaded.
         /// </summary>
         private void SearchableComboBox_Loaded(object sender, RoutedEventArgs e)
         {
@@ -57,8 +58,11 @@ namespace ZenlaRia
             {
                 _searchTextBox.TextChanged += SearchTextBox_TextChanged;
             }
-            _originalItems = ItemsSource;
-            _searchItems = ItemsSource;
+            if (_originalItems == null || string.IsNullOrEmpty(SearchText))
+            {
+                _originalItems = ItemsSource;
+                _searchItems = ItemsSource;
+            }
         }
         private void SearchTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {

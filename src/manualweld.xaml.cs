@@ -34,7 +34,9 @@ namespace ZenlaRia
             // 初始化特征选择按钮状态
             pnt_one.Background = Brushes.Gray;
             pnt_two.Background = Brushes.Gray;
-            // Feature 2 only becomes usable after the backend reports that feature 1 is picked.
+            // Feature 1 is usable again after an earlier pick locked it; feature 2 only becomes
+            // usable after the backend reports that feature 1 is picked.
+            pnt_one.IsEnabled = true;
             pnt_two.IsEnabled = false; // 第二个按钮在第一个选中前不可用
             m_extra_mode = true;
 

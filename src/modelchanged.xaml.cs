@@ -49,9 +49,10 @@ namespace ZenlaRia
         private void UpdateSixTrsf()
         {
             var six_res = Proxyer.Instance.GetCmdParam("GetSixTrsf", "");
-            if (six_res != null)
+            // A null SixTrsf means the backend has no picked model; the fields stay as they are.
+            if (six_res != null && six_res["SixTrsf"] is JArray six_trsf)
             {
-                six_form.SetLocationByJson((JArray)six_res["SixTrsf"]);
+                six_form.SetLocationByJson(six_trsf);
             }
         }
 
