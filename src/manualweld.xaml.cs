@@ -134,7 +134,7 @@ namespace ZenlaRia
                 }
 
                 // Set on the copy passed to both the add and the update calls.
-                basePath["EditCmd"] = 156;
+                basePath["EditCmd"] = (int)CommandType.kAdvancedExtractWeldCommand;
                 // 对路径进行添加
                 // 手动添加的路径和MES不应该有任何关联性，不应该添加ProID
                 if ((bool)basePath["IsEdit"] == false && (bool)basePath["Planed"])
