@@ -373,7 +373,7 @@ namespace ZenlaRia
             // 如果是边边贴合
             if (Combox_move_type.SelectedIndex == 2)
             {
-                MainWindow.GetInstance().ShowStateBar(0);
+                MainWindow.GetInstance().ShowStateBar(DealState.kError);
                 LogListViewer.Instance.AddLogToBackServerAndTraceMessageBox("请选择一个贴合面", "");
             }
 
