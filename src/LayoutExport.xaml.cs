@@ -42,7 +42,7 @@ namespace ZenlaRia
             }
             // The node is taken from the selected node's root model, so the panel always reflects
             // the whole model and not a sub-part.
-            m_current_node = AssembleTree.GetCurreentNode()?.rootModelNode as Node_Assemble;
+            m_current_node = AssembleTree.GetCurreentNode()?.rootModelNode;
             if (m_current_node == null)
             {
                 return;
@@ -229,18 +229,18 @@ namespace ZenlaRia
         {
             // The default name gets a timestamp of the form name_yyyy_MM_dd_HH_mm_ss.
             file_name = file_name + "_" + DateTime.Now.ToString("yyyy_MM_dd") + "_" + DateTime.Now.ToString("HH_mm_ss");
-            System.Windows.Forms.SaveFileDialog saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
+            System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
             // Type 0 selects the single-model package filter, and any other type selects the
             // layout filter.
             string filter = type == 0 ? "ZenlaRiaModel Files (*.bcdmpkg)|*.bcdmpkg":"CpyWeldLayout Files (*.bcdlpkg)|*.bcdlpkg";
-            saveFileDialog1.FileName = file_name;
-            saveFileDialog1.Filter = filter;
+            saveFileDialog.FileName = file_name;
+            saveFileDialog.Filter = filter;
 
-            System.Windows.Forms.DialogResult result = saveFileDialog1.ShowDialog();
+            System.Windows.Forms.DialogResult result = saveFileDialog.ShowDialog();
             // A cancelled dialog or an empty name returns "". Callers treat "" as an abort.
             if (result == System.Windows.Forms.DialogResult.OK)
             {
-                string file_path = saveFileDialog1.FileName;
+                string file_path = saveFileDialog.FileName;
                 if (file_path.Length == 0)
                 {
                     return "";
@@ -273,7 +273,7 @@ namespace ZenlaRia
                 }
                 // Type 2 (track) and type 3 (workbench) need their assembly data checked first.
                 // The user may cancel when it is unconfigured.
-                if(type == 3 || type== 2)
+                if(type == (int)EntityNodeType.kBench || type== (int)EntityNodeType.kPedestal)
                 {
                     if (!CheckPara(m_current_node))
                     {
@@ -287,11 +287,11 @@ namespace ZenlaRia
                 {
                     Proxyer.Instance.SetCmdParam("ProgressData", "{ \"value\" : 5, \"info\" : \"回零\",\"title\" : \"导出场景\" }");
                     BackZeroValue(m_current_node);
-                    JObject p1 = new JObject();
-                    p1["ID"] = m_current_node.rootModelNode.ID;
+                    JObject param = new JObject();
+                    param["ID"] = m_current_node.rootModelNode.ID;
                     // The links are reset to zero before the context is built, so the exported
                     // pose is the zero pose.
-                    Proxyer.Instance.SetCmdParam("linkZero", p1.ToString());
+                    Proxyer.Instance.SetCmdParam("linkZero", param.ToString());
                     Proxyer.Instance.SetCmdParam("ProgressData", "{ \"value\" : 95, \"info\" : \"导出模型\",\"title\" : \"导出场景\" }");
                     JData = CreateCurrentModelContext(type, package, open_path);
                     Proxyer.Instance.SetCmdParam("ProgressData", "{ \"value\" : 100, \"info\" : \"导出成功\",\"title\" : \"导出场景\" }");
@@ -388,7 +388,7 @@ namespace ZenlaRia
             }
             model["links"] = link_infos;
             model["DOF"] = links.Count > 0 ? GetDOF(links[0]) : 0;
-            if (type_tag == 2 || type_tag == 3)
+            if (type_tag == (int)EntityNodeType.kPedestal || type_tag == (int)EntityNodeType.kBench)
             {
                 string assemble_info = GetMatrixInfoFromCPlusPlus(id, 2);
                 if (assemble_info != null)
@@ -482,7 +482,7 @@ namespace ZenlaRia
             param["ID"] = aLink.rooAssemb.ID;
             param["link_hash"] = aLink.link_hash;
             // A root link has no parent, so it sends 0 as the parent hash.
-            param["parent_link_hash"] = aLink.parent_link == null ? 0 : (ulong)aLink.parent_link.link_hash;
+            param["parent_link_hash"] = aLink.parent_link == null ? 0 : aLink.parent_link.link_hash;
             return Proxyer.GetProxy().GetCmdParam(aCmd, param.ToString())?.ToString();
         }
 
@@ -500,7 +500,7 @@ namespace ZenlaRia
             }
             // The type is written on the root model node, which matches what
             // LayoutExportIsVisibleChanged reads back.
-            Node_Assemble root = m_current_node.rootModelNode as Node_Assemble;
+            Node_Assemble root = m_current_node.rootModelNode;
             root.m_type = Combox_modelType.SelectedIndex;
             // An unset combo is stored as kOther, never as 0.
             if (root.m_type == 0)
@@ -599,7 +599,7 @@ namespace ZenlaRia
                     update = false;
                     // This forces the selection back to robot (index 1), and shows its panel again,
                     // because the workbench node could not be dropped.
-                    Combox_modelType.SelectedIndex = 1;
+                    Combox_modelType.SelectedIndex = (int)EntityNodeType.kRobot;
                     this.robot_panel.Visibility = System.Windows.Visibility.Visible;
                     update = true;
                 }
