@@ -19,35 +19,35 @@ namespace ZenlaRia
         public ColorLayerForm()
         {
             InitializeComponent();
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Brass" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Bronze"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Copper" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Gold" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Pewter" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Plastered" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Plastified" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Silver" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Steel" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Stone" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Shiny Plastified" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Satin" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Metalized" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Ionized" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Chrome" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Aluminum" });
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Obsidian"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Neon"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Jade"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Charcoal"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Water"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Glass"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Diamond"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Transparent"});
-            _watermarkComboBox.Items.Add(new ComboBoxItem { Content = "Default"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Brass" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Bronze"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Copper" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Gold" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Pewter" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Plastered" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Plastified" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Silver" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Steel" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Stone" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Shiny Plastified" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Satin" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Metalized" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Ionized" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Chrome" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Aluminum" });
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Obsidian"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Neon"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Jade"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Charcoal"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Water"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Glass"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Diamond"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Transparent"});
+            _materialComboBox.Items.Add(new ComboBoxItem { Content = "Default"});
 
             // The last entry, "Default", is preselected; list positions are sent as the Material
             // index, so the order of these items must match the engine's numbering.
-            _watermarkComboBox.SelectedIndex = _watermarkComboBox.Items.Count - 1; 
+            _materialComboBox.SelectedIndex = _materialComboBox.Items.Count - 1; 
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace ZenlaRia
             {
                 JObject obj = new JObject();
                 obj["ID"] = AssembleTree.CurrentNode.rootModelNode.ID;
-                obj["SubIndex"] = (AssembleTree.CurrentNode as BaseExItem).m_hash_index;
+                obj["SubIndex"] = AssembleTree.CurrentNode.m_hash_index;
                 JObject ret = Proxyer.Instance.GetCmdParam("GetLayer", obj.ToString());//工具
                 if (ret != null)
                 {
@@ -110,7 +110,7 @@ namespace ZenlaRia
                     _colorPicker.SelectedColor = JObjectToColorLayer(colorArr);
                     // The engine's Material value is used directly as a list index, so it must lie
                     // within 0..24 to select an entry.
-                    _watermarkComboBox.SelectedIndex  = (int)ret["Material"];
+                    _materialComboBox.SelectedIndex  = (int)ret["Material"];
                 }
             }
             update = true;
@@ -154,8 +154,8 @@ namespace ZenlaRia
             {
                 JObject param = new JObject();
                 param["ID"] = AssembleTree.CurrentNode.rootModelNode.ID;
-                param["SubIndex"] = (AssembleTree.CurrentNode as BaseExItem).m_hash_index;
-                param["Material"] = _watermarkComboBox.SelectedIndex;
+                param["SubIndex"] = AssembleTree.CurrentNode.m_hash_index;
+                param["Material"] = _materialComboBox.SelectedIndex;
                 param["EntityColor"] = ColorLayerToJObject(_colorPicker);
                 Proxyer.Instance.SetCmdParam("ChangeLayer", param.ToString());
             }
@@ -181,9 +181,9 @@ namespace ZenlaRia
             }
         }
 
-        private void _watermarkComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void _materialComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (_watermarkComboBox == null || !update) return;
+            if (_materialComboBox == null || !update) return;
             UpdateMdlLayer();
         }
     }
