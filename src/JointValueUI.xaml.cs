@@ -141,7 +141,7 @@ namespace ZenlaRia
             }
             var curVale = _doubleUpDown.Value.Value;
             // Values outside min_error and max_error are only highlighted in red, not rejected.
-            if ((double)curVale > this.Data.max_error || (double)curVale < this.Data.min_error)
+            if (curVale > this.Data.max_error || curVale < this.Data.min_error)
             {
                 Data.IsWarning = true;
             }
