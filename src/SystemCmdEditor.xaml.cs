@@ -364,8 +364,7 @@ namespace ZenlaRia
             JObject param = new();
             param["SystemId"] = m_sys_hashid;
             Proxyer.Instance.BeginCmd(CommandType.kCAMCmd);
-            JObject result = Proxyer.Instance.SetAndGetCmdParam("GetRobotTcp", param.ToString());
-            return result;
+            return Proxyer.Instance.SetAndGetCmdParam("GetRobotTcp", param.ToString());
         }
         /// <summary>
         /// Inserts a MoveJ from the current joint values. A separator follows the first five values
@@ -452,7 +451,7 @@ namespace ZenlaRia
         }
         CheckBox ListItemToCheckBox(ListViewItem item)
         {
-            return (((item.Content as StackPanel) as Panel).Children[0] as CheckBox);
+            return ((item.Content as StackPanel).Children[0] as CheckBox);
         }
         /// <summary>
         /// Sends the interrupt type, value, only-while-working flag and the enabled state of the
