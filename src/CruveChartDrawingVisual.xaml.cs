@@ -243,12 +243,12 @@ namespace ZenlaRia
             y_scale = (RenderSize.Height - Bottom) / (Top_Val_Max - Top_Val_Min);
             // All samples are spread over 780 px. With 40 samples each step is 780 / 39 = 20 px.
             x_scale = 780.0 / (list_points_colli.Count - 1);
-            Matrix m2 = new Matrix();
+            Matrix flip = new Matrix();
             // Flips y about the middle of the control, so larger values are drawn higher up.
-            m2.ScaleAt(1, -1, 0, RenderSize.Height / 2);
-            m2.OffsetX = offset_x;
+            flip.ScaleAt(1, -1, 0, RenderSize.Height / 2);
+            flip.OffsetX = offset_x;
 
-            dc.PushTransform(new MatrixTransform(m2));
+            dc.PushTransform(new MatrixTransform(flip));
  
             // Horizontal grid lines every 20 value units, between the bottom and top of the range.
             for (var i = 20; i < Top_Val_Max - Top_Val_Min; i += 20)
@@ -285,11 +285,11 @@ namespace ZenlaRia
                                 16,
                                 Brushes.Black,
                                 pixelsPerDip: 1);
-                    Matrix m4 = new Matrix();
+                    Matrix text_flip = new Matrix();
                     // Flips the text back about its own centre so it is not drawn upside down
                     // under the outer flip.
-                    m4.ScaleAt(1, -1, i - text.Width / 2, 8 + text.Height / 2);
-                    dc.PushTransform(new MatrixTransform(m4));
+                    text_flip.ScaleAt(1, -1, i - text.Width / 2, 8 + text.Height / 2);
+                    dc.PushTransform(new MatrixTransform(text_flip));
                     dc.DrawText(
                         text,
                         new Point(i - text.Width / 2, 8));
@@ -313,9 +313,9 @@ namespace ZenlaRia
                                 12,
                                 Brushes.Black,
                                 1.0);
-                            Matrix m3 = new Matrix();
-                            m3.ScaleAt(1, -1, i + 1, (j - Top_Val_Min) * y_scale + Bottom + text.Height / 2);
-                            dc.PushTransform(new MatrixTransform(m3));
+                            Matrix text_flip = new Matrix();
+                            text_flip.ScaleAt(1, -1, i + 1, (j - Top_Val_Min) * y_scale + Bottom + text.Height / 2);
+                            dc.PushTransform(new MatrixTransform(text_flip));
                             dc.DrawText(text,
                                 new Point(i + 1, (j - Top_Val_Min) * y_scale + Bottom));
                             dc.Pop();
