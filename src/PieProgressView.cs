@@ -68,9 +68,9 @@ namespace ZenlaRia
                 return;
             try
             {
-                // Send is synchronous. An exception thrown by OnConnected, such as a missing
+                // Send is synchronous. An exception thrown by OnProgressData, such as a missing
                 // "progress" key, comes back to this thread and is caught below.
-                m_mainThreadSynMes.Send(OnConnected, progress_jobject);
+                m_mainThreadSynMes.Send(OnProgressData, progress_jobject);
             }
             catch (Exception)
             {
@@ -80,7 +80,7 @@ namespace ZenlaRia
 
 
         #region
-        private void OnConnected(object a_obj)
+        private void OnProgressData(object a_obj)
         {
             // Data is still fetched while refresh is stopped. Only the display update is skipped.
             if (stop_refresh)

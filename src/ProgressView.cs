@@ -69,7 +69,7 @@ namespace ZenlaRia
             {
                 // Send blocks this timer thread until the UI thread has finished the update.
                 // Parsing errors raised there are rethrown here and swallowed.
-                m_mainThreadSynMes.Send(OnConnected, progress_jobject);
+                m_mainThreadSynMes.Send(OnProgressData, progress_jobject);
             }
             catch (Exception)
             {
@@ -79,7 +79,7 @@ namespace ZenlaRia
 
 
         #region
-        private void OnConnected(object a_obj)
+        private void OnProgressData(object a_obj)
         {
             // The poll still happens. Setting this flag only freezes what is shown.
             if (stop_refresh)

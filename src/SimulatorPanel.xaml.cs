@@ -135,10 +135,10 @@ namespace ZenlaRia
 			}
 			// Send blocks this timer thread until the UI thread has applied the state, so ticks
 			// cannot queue up behind a busy UI.
-			mainThreadSynMes.Send(new SendOrPostCallback(OnConnected), data);
+			mainThreadSynMes.Send(new SendOrPostCallback(OnSimuState), data);
 		}
 
-		private void OnConnected(object obj)
+		private void OnSimuState(object obj)
 		{
 			var data = obj as JObject;
 			if(data == null)
