@@ -11,11 +11,11 @@ namespace ZenlaRia
     /// </summary>
     public partial class CAMFormView : UserControl, IBaseForm
     {
+        CAMFormViewModel viewModel;
         /// <summary>
         /// Instance is overwritten by each constructed view, so JointValueUI callbacks always reach
         /// the most recently created panel.
         /// </summary>
-        CAMFormViewModel viewModel;
         public static CAMFormView Instance { get; private set; }
         public CAMFormView()
         {
