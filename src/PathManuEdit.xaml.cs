@@ -453,7 +453,7 @@ namespace ZenlaRia
 			m_state_info.start_index = 0;
 			m_state_info.state_index = 0;
 			m_state_info.end_index = 0;
-			ObservableCollection<TargetItem> strs = new ObservableCollection<TargetItem>();
+			ObservableCollection<TargetItem> items = new ObservableCollection<TargetItem>();
 			foreach (TargetItem item in GetListItem()) {
 				item.TargetIndex = Convert.ToString(count++);
 				if (item.TargetType == 0) {
@@ -462,12 +462,12 @@ namespace ZenlaRia
 				else if (item.TargetType == 1) {
 					m_state_info.state_index ++;
 				}
-				strs.Add(item);
+				items.Add(item);
 			}
 			// The old collection is emptied and the same item objects are bound through a new
 			// collection, so rows keep their identity while the list view rebinds.
 			this.GetListItem().Clear();
-			list_programs.ItemsSource = strs;
+			list_programs.ItemsSource = items;
 			m_state_info.end_index = m_state_info.start_index + m_state_info.state_index;
 			m_state_info.state_index = m_state_info.start_index;
 			m_state_info.start_index = 0;
@@ -502,8 +502,8 @@ namespace ZenlaRia
 
 			Proxyer.Instance.SetCmdParam("AddTargets", pare.ToString());
 
-			int ll = Convert.ToInt32(item.TargetIndex);
-			this.GetListItem().Insert(ll, new TargetItem() { TargetIndex = Convert.ToString(index), Name = item.Name, TargetType = item.TargetType });
+			int selected_index = Convert.ToInt32(item.TargetIndex);
+			this.GetListItem().Insert(selected_index, new TargetItem() { TargetIndex = Convert.ToString(index), Name = item.Name, TargetType = item.TargetType });
 
 			this.UpdateTargetListOrder();
 		}
