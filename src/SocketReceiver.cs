@@ -97,7 +97,7 @@ namespace ZenlaRia
         /// </summary>
         private void doCmd_Change_Config(Socket aSocket, JObject aJsonCmd, bool aEnableWork)
         {
-            // The verbatim escapes give doubled backslashes in the path, which Windows treats as
+            // The doubled escapes give doubled backslashes in the path, which Windows treats as
             // single separators.
             string configFilePath = "D:\\\\fsdata\\\\PCR\\\\config\\\\config.json";
             // 读取JSON文件内容
@@ -153,8 +153,7 @@ namespace ZenlaRia
         {
             int firstIndex = all.IndexOf(flag);
             if (firstIndex < 0) return all;
-            var part = all.Substring(0, firstIndex);
-            return part;
+            return all.Substring(0, firstIndex);
         }
 
         private void ReplyCmd(Socket aSocket, JObject aReplyJson)
