@@ -136,16 +136,16 @@ namespace ZenlaRia
 				}
 
 				item["Cmd"] = valid_content[index];
-				item["SlaveAdd"] = BitConverter.ToUInt16(valid_content, (int)index + 2);
-				item["Statue1"] = BitConverter.ToUInt16(valid_content, (int)index + 4);
-				item["Statue2"] = BitConverter.ToUInt16(valid_content, (int)index + 6);
-				item["SynchID"] = valid_content[(int)index + 8];
-				item["BufferRemain"] = BitConverter.ToUInt16(valid_content, (int)index + 9);
-				item["Pos"] = BitConverter.ToInt32(valid_content, (int)index + 11);
-				item["Speed"] = BitConverter.ToInt32(valid_content, (int)index + 15);
-				item["Tor"] = BitConverter.ToInt16(valid_content, (int)index + 19);
-				item["Acc"] = BitConverter.ToInt64(valid_content, (int)index + 21);
-				item["Jerk"] = BitConverter.ToInt64(valid_content, (int)index + 29);
+				item["SlaveAdd"] = BitConverter.ToUInt16(valid_content, index + 2);
+				item["Statue1"] = BitConverter.ToUInt16(valid_content, index + 4);
+				item["Statue2"] = BitConverter.ToUInt16(valid_content, index + 6);
+				item["SynchID"] = valid_content[index + 8];
+				item["BufferRemain"] = BitConverter.ToUInt16(valid_content, index + 9);
+				item["Pos"] = BitConverter.ToInt32(valid_content, index + 11);
+				item["Speed"] = BitConverter.ToInt32(valid_content, index + 15);
+				item["Tor"] = BitConverter.ToInt16(valid_content, index + 19);
+				item["Acc"] = BitConverter.ToInt64(valid_content, index + 21);
+				item["Jerk"] = BitConverter.ToInt64(valid_content, index + 29);
 				//去掉子包和协议包头长度，剩余实际子包长度
 				valid_content_len -= sub_length;
 				//移动取包index
