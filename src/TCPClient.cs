@@ -34,8 +34,7 @@ namespace ZenlaRia
 
 		public string toString()
 		{
-			string str = this.m_uuid.ToString().ToUpper();
-			return "{" + str + "}";
+			return "{" + this.m_uuid.ToString().ToUpper() + "}";
 		}
 
 		public static TGuid fromString(string str)
@@ -354,8 +353,7 @@ namespace ZenlaRia
 				NetworkStream stream = m_current_client.GetStream();
 				// Each message is a 4-byte length prefix followed by JSON plus the suffix. The
 				// prefix counts the bytes of the suffix too.
-				string str_buf = obj.ToString() + "#HzUnity";
-				byte[] send_bytes = Encoding.Default.GetBytes(str_buf);
+				byte[] send_bytes = Encoding.Default.GetBytes(obj.ToString() + "#HzUnity");
 				byte[] send_head = BitConverter.GetBytes(send_bytes.Length);
 				stream.Write(send_head, 0, send_head.Length);
 				// The returned task is not awaited, so this adds no delay between the prefix and
