@@ -97,8 +97,8 @@ namespace ZenlaRia
         /// </summary>
         private void doCmd_Change_Config(Socket aSocket, JObject aJsonCmd, bool aEnableWork)
         {
-            // The doubled escapes give doubled backslashes in the path, which Windows treats as
-            // single separators.
+            // Each separator is written as four backslashes, so the path holds doubled separators,
+            // which Windows treats as single ones.
             string configFilePath = "D:\\\\fsdata\\\\PCR\\\\config\\\\config.json";
             // 读取JSON文件内容
             string jsonContent = System.IO.File.ReadAllText(configFilePath);
