@@ -18,7 +18,7 @@ namespace ZenlaRia
         /// Bound view model for the button caption; the change check avoids raising a notification
         /// when the name is unchanged.
         /// </summary>
-        public class ModelData : ZalvoVik
+        public class ModelData : NotifyPropertyBase
         {
             public string ObjName
             {

@@ -5,7 +5,7 @@ namespace ZenlaRia
     /// <summary>
     /// Base of the small bound data classes: raises PropertyChanged by name.
     /// </summary>
-    public class ZalvoVik : INotifyPropertyChanged
+    public class NotifyPropertyBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -18,7 +18,7 @@ namespace ZenlaRia
     /// <summary>
     /// One row of the CAM panel's TCP grid: an axis name with its position and velocity text.
     /// </summary>
-    public class DataGridModel_TcpInfo : ZalvoVik
+    public class DataGridModel_TcpInfo : NotifyPropertyBase
     {
         private string m_name = "";
         private string m_pos = "";
