@@ -156,8 +156,7 @@ namespace ZenlaRia
 
             // No Dispatcher.Invoke here, unlike the other helpers, because the caller needs the
             // Yes/No result; it must be called on the UI thread.
-            var result = MessageBox.Show(message, "警告", MessageBoxButton.YesNo, MessageBoxImage.Warning);
-            return result;
+            return MessageBox.Show(message, "警告", MessageBoxButton.YesNo, MessageBoxImage.Warning);
         }
         public void AddLogToBackServerAndErrorMessageBox(string message, string source = "")
         {

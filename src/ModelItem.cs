@@ -245,8 +245,7 @@ namespace ZenlaRia
         {
             if (Proxyer.Instance.IsCurrentCmd(CommandType.kAddTeachedPathFromFace))
             {
-                var datd = Proxyer.Instance.GetCmdData("NeedDynamicDim");
-                return datd;
+                return Proxyer.Instance.GetCmdData("NeedDynamicDim");
             }
             return null;
         }

@@ -309,8 +309,7 @@ namespace ZenlaRia
                 JObject data = new JObject();
                 data["id"] = AssembleTree.GetCurreentNode().rootModelNode.ID;
                 work["data"] = data;
-                var param_str = work.ToString();
-                Proxyer.Instance.SetCmdParam("ExportModelLocal", param_str);
+                Proxyer.Instance.SetCmdParam("ExportModelLocal", work.ToString());
                 this.Cursor = Cursors.Default;
                 MainWindow.GetInstance().ShowProgressBar(false);
             }
