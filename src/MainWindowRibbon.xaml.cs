@@ -737,7 +737,7 @@ namespace ZenlaRia
             // the first item (spraying) gets CmdType 154, welding 155, polishing 156 and cutting
             // 157; non-MenuItem entries still advance it so later numbers stay aligned with their
             // slot.
-            int i = 154;
+            int i = (int)Commands.kfacePath;
             foreach (var btn in btn_path.Items)
             {
                 MenuItem submenu = btn as MenuItem;

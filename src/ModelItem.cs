@@ -175,7 +175,7 @@ namespace ZenlaRia
         {
             // Only type values from 10 to 98 count as path kinds; anything else is logged and
             // leaves the node's type and path visibility unchanged.
-            if ((int)pathType >= 10 && (int)pathType < 99)
+            if ((int)pathType >= 10 && (int)pathType < (int)EntityNodeType.kPathEnd)
             {
                 entity_type = pathType;
                 this.OnlyPath = Visibility.Visible;

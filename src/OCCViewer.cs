@@ -610,7 +610,7 @@ namespace ZenlaRia
             if (!ClickValid) return;
 
             int _PressedFlags = 0;
-            ButtonData pressButton = new ButtonData{X = e.X, Y = e.Y, mouse_state = 1}; // 按键信息
+            ButtonData pressButton = new ButtonData{X = e.X, Y = e.Y, mouse_state = MouseViewState.down}; // 按键信息
 
             if (e.Button == MouseButtons.Left) //left is for selection and XFORM
             {
@@ -673,7 +673,7 @@ namespace ZenlaRia
                                 RectEnable = false;
                                 // A right-click that ends a polygon sends mouse_state 0, so the
                                 // main window does not treat it as a menu click.
-                                pressButton.mouse_state = 0; // 双击右键等于单击右键弹菜单
+                                pressButton.mouse_state = MouseViewState.up; // 双击右键等于单击右键弹菜单
                             }
                         }
                         else if (m_select_mode == SelectModel.Rectangle)
