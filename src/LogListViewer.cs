@@ -208,7 +208,7 @@ namespace ZenlaRia
             AddLogToUI((LoggerLevel)log_level, str, tag);
         }
         //同步到UI的操作
-        private void OnConnected(Object obj)
+        private void AddLogRow(Object obj)
         {
             // List<LoggerData> our list is on UI thread
             string tmsg = ((LoggerData)obj).Column3;
@@ -270,12 +270,12 @@ namespace ZenlaRia
             if (MainWindow.s_main_thread_hash != Thread.CurrentThread.GetHashCode())
             {
                 //不是主线程调用的消息通知
-                mainThreadSynMes.Post(OnConnected, its);
+                mainThreadSynMes.Post(AddLogRow, its);
             }
             else
             {
                 //主线程调用的情况，直接更新UI
-                OnConnected(its);
+                AddLogRow(its);
             }
         }
 
