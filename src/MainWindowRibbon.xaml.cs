@@ -532,7 +532,7 @@ namespace ZenlaRia
             RecoverState();
 
         }
-        private void ButtonCancle_Test(object sender, RoutedEventArgs e)
+        private void ButtonCancle_Click(object sender, RoutedEventArgs e)
         {
             CancleState();
         }
