@@ -287,7 +287,7 @@ namespace ZenlaRia
 
         private void AddLink(Node_Assemble aParent)
         {
-            Node_Assemble root = (Node_Assemble)aParent.rootModelNode;
+            Node_Assemble root = aParent.rootModelNode;
 
             Node_Assemble shortCutNodes = null;
             // The shortcut group is taken out while the link nodes are added and then put back, so
@@ -327,7 +327,7 @@ namespace ZenlaRia
 
             //如果激活shortCut 节点
             if (aParent.LinkAxes == null || aParent.shortcut_link != null) return;
-            var shortCutNode = new Node_Assemble(viewModel, (Node_Assemble)shortCutNodes.rootModelNode, shortCutNodes);
+            var shortCutNode = new Node_Assemble(viewModel, shortCutNodes.rootModelNode, shortCutNodes);
             shortCutNode.Name = "Axis_" + Convert.ToString(shortCutNodes.Children.Count) + "(" + aParent.Name + ")";
             shortCutNode.LinkAxes = aParent.LinkAxes;
             aParent.shortcut_link = shortCutNode;
@@ -356,11 +356,11 @@ namespace ZenlaRia
                 if (node.rootModelNode.Equals(drop_item.rootModelNode))
                 {
                     Node_Assemble parent = (Node_Assemble)drop_item.ParentNode;
-                    MoveNode(drop_item, node as Node_Assemble);
+                    MoveNode(drop_item, node);
                     // Moving a part out of another joint list updates that old link's parts
                     // without notifying the back end, because update is false.
                     if (parent.NodeType == "AxesModels")
-                        SubLinkChanged((Node_Assemble)((Node_Assemble)parent.ParentNode), parent.Children.Count(), false);
+                        SubLinkChanged((Node_Assemble)parent.ParentNode, parent.Children.Count(), false);
 
                 }
             }
@@ -405,7 +405,7 @@ namespace ZenlaRia
             else if (aLink.Children.Count < 3)
             {
                 AddLink(aLink);
-                if (((Node_Assemble)aLink.rootModelNode).m_type == (int)EntityNodeType.kRobot)
+                if (aLink.rootModelNode.m_type == (int)EntityNodeType.kRobot)
                 {
                     // The new link's position in the chain picks its limits. The first six joints
                     // of a robot take the preset robot limits, and every robot joint is set to
@@ -472,13 +472,13 @@ namespace ZenlaRia
         }
         public static Node_Assemble GetRootNodeByID(string id)
         {
-            return Instance.viewModel.GetNodeFromID(id) as Node_Assemble;
+            return Instance.viewModel.GetNodeFromID(id);
 
         }
 
         public static Node_Assemble GetRootNodeByIndex(ulong index)
         {
-            return Instance.viewModel.GetNodeFromIndex(index) as Node_Assemble;
+            return Instance.viewModel.GetNodeFromIndex(index);
 
         }
         public override void OnApplyTemplate()
@@ -637,7 +637,7 @@ namespace ZenlaRia
         }
         public JObject AddAssembledNodeToParentNoBack(Node_Assemble node, Node_Assemble parent_node)
         {
-            Node_Assemble parent = (Node_Assemble)parent_node.rootModelNode;
+            Node_Assemble parent = parent_node.rootModelNode;
             JObject js = new JObject();
             js["PID"] = parent.ID;
             js["Type"] = parent.NodeType;
@@ -655,15 +655,15 @@ namespace ZenlaRia
             {
                 string PID = jData["PID"].ToString();
                 string CID = jData["CID"].ToString();
-                Node_Assemble parent = (Node_Assemble)viewModel.GetNodeFromID(PID);
+                Node_Assemble parent = viewModel.GetNodeFromID(PID);
 
-                Node_Assemble child = (Node_Assemble)viewModel.GetNodeFromID(CID);
+                Node_Assemble child = viewModel.GetNodeFromID(CID);
                 child.parent_assemble = parent;
 
                 // An install index of -1 is stored on the first installer.
                 int index = (int)jData["install_index"] == -1 ? 0 : (int)jData["install_index"];
 
-                var install_node = parent.GetInstallNodes()[index] as Node_Assemble;
+                var install_node = parent.GetInstallNodes()[index];
                 install_node.m_installer.install_entity_id = CID;
  
 
@@ -672,7 +672,7 @@ namespace ZenlaRia
                     Name = child.Name,
                     ID = CID,
                     NodeType = "install_entity",
-                    parent_assemble = parent.rootModelNode as Node_Assemble
+                    parent_assemble = parent.rootModelNode
                 };
 
                 // When every installer is occupied, one empty installer is appended, so there is
@@ -702,7 +702,7 @@ namespace ZenlaRia
             parent.DeleteNodeFromWorkbench(child_entity);
 
             var rs = RobotSystem.GetSystemData();
-            var sub = (Node_Assemble)viewModel.GetNodeFromID(child_entity.ID);
+            var sub = viewModel.GetNodeFromID(child_entity.ID);
 
             rs[parent.rootModelNode.ID].m_benches.Remove(sub);
 
@@ -723,7 +723,7 @@ namespace ZenlaRia
             // The installer is found through parent_assemble before the node is resolved again by
             // ID, so parent_assemble must be set on the node that is passed in.
             Node_Assemble node = child_entity.parent_assemble.GetInstallNodeByID(child_entity.ID);
-            child_entity = (Node_Assemble)viewModel.GetNodeFromID(child_entity.ID);
+            child_entity = viewModel.GetNodeFromID(child_entity.ID);
             if (node == null || child_entity == null) return false;
             child_entity.parent_assemble = null;
             node.ClearChildInstallByIndex((int)node.m_hash_index);
@@ -741,7 +741,7 @@ namespace ZenlaRia
         {
             if (MainWindow.Instance.IsBussy()) return;
 
-            var sub_map = ((Node_Assemble)root.rootModelNode).ChildrenData;
+            var sub_map = root.rootModelNode.ChildrenData;
             assemble_treeView.SelectedItems.Clear();
             foreach (var item in PartsI.Values())
             {
@@ -761,7 +761,7 @@ namespace ZenlaRia
                     return;
                 }
                 string ModelID = jData["model_id"].ToString();
-                Node_Assemble root = (Node_Assemble)viewModel.GetNodeFromID(ModelID);
+                Node_Assemble root = viewModel.GetNodeFromID(ModelID);
                 if (root == null) return;
                 var parts = jData["part_index"].ToList();
                 // A first part index of 0 means the model itself is selected. Any other value must
@@ -872,7 +872,7 @@ namespace ZenlaRia
         public void DeleteSubMdls(JObject data)
         {
             if (data == null) return;
-            var parent = (Node_Assemble)viewModel.GetNodeFromID(data["ID"].ToString());
+            var parent = viewModel.GetNodeFromID(data["ID"].ToString());
             if (parent == null) return;
 
             var toParent = (Node_Assemble)parent.Children[0];
@@ -919,7 +919,7 @@ namespace ZenlaRia
 
         public void DeleteNodes(string node_id)
         {
-            var node = (Node_Assemble)viewModel.GetNodeFromID(node_id);
+            var node = viewModel.GetNodeFromID(node_id);
             if (node == null) return;
             CurrentNode = node;
             DeleteNodes();
@@ -1040,7 +1040,7 @@ namespace ZenlaRia
         public string GetSelectModelIndexAndDelete(Node_Assemble node)
         {
             if (node == null) return "";
-            var root = (Node_Assemble)node.rootModelNode;
+            var root = node.rootModelNode;
 
             //删除会借部件中的元素
             if (root.parent_assemble != null)
@@ -1063,7 +1063,7 @@ namespace ZenlaRia
                     var install_node = viewModel.GetNodeFromID(item.m_installer.install_entity_id);
 
                     if (install_node != null)
-                        DeleteAssembleNodeFromParent((Node_Assemble)install_node);
+                        DeleteAssembleNodeFromParent(install_node);
                 }
             }
             //删除系统模型运动单元
@@ -1072,12 +1072,12 @@ namespace ZenlaRia
                 var workbench_set = RightMenuInAssemble.GetNodeByType(EntityNodeType.kRobot);
                 for (int i = 0; i < workbench_set.Count; ++i)
                 {
-                    if (RobotSystem.SystemHasBench(workbench_set[i].ID, (Node_Assemble)root))
+                    if (RobotSystem.SystemHasBench(workbench_set[i].ID, root))
                     {
                         var bench_node = workbench_set[i].GetSystemBenchNode();
                         for (int k = 0; k < bench_node.Children.Count; ++k)
                         {
-                            if (((Node_Assemble)((Node_Assemble)bench_node.Children[k])).ID == root.ID)
+                            if (((Node_Assemble)bench_node.Children[k]).ID == root.ID)
                             {
                                 DeleteBenchNodeFromParent((Node_Assemble)bench_node.Children[k]);
                                 break;
@@ -1102,13 +1102,13 @@ namespace ZenlaRia
                         DeleteBenchNodeFromParent((Node_Assemble)bench_node.Children[i]);
                     }
                 }
-                RobotSystem.GetSystemData().Remove(((Node_Assemble)root).ID);
+                RobotSystem.GetSystemData().Remove(root.ID);
 
             }
 
             viewModel.Children.Remove(root);
             InitialState();
-            return ((Node_Assemble)root).ID;
+            return root.ID;
         }
 
 
@@ -1136,7 +1136,7 @@ namespace ZenlaRia
             CurrentNode = lists[0];
 
             int parts_count = 0;
-            string ID = ((Node_Assemble)lists[0].rootModelNode).ID;
+            string ID = lists[0].rootModelNode.ID;
             // A hash index of 0 marks the model's root, so its own ID is used.
             if (lists[0].m_hash_index == 0) ID = lists[0].ID;
 
@@ -1237,7 +1237,7 @@ namespace ZenlaRia
         {
             m_layout_export_form.SetModelType(EntityNodeType.kNone);
             if (CurrentNode == null) return;
-            m_layout_export_form.SetModelType((EntityNodeType)((Node_Assemble)CurrentNode.rootModelNode).m_type);
+            m_layout_export_form.SetModelType((EntityNodeType)CurrentNode.rootModelNode.m_type);
         }
         void SetLocation(JObject jData)
         {
@@ -1247,7 +1247,7 @@ namespace ZenlaRia
             {
                 return;
             }
-            var root = ((Node_Assemble)CurrentNode.rootModelNode);
+            var root = CurrentNode.rootModelNode;
 
             // The visible form is detected by comparing a panel's visibility with this control's
             // own visibility. This works only while the control itself is visible.
@@ -1280,7 +1280,7 @@ namespace ZenlaRia
             if (CurrentNode == null)
                 return;
 
-            var root = ((Node_Assemble)CurrentNode.rootModelNode);
+            var root = CurrentNode.rootModelNode;
             if (GBox_Position.Visibility == this.Visibility)
             {
                 if (CurrentNode.ID.Length != 0)
@@ -1382,7 +1382,7 @@ namespace ZenlaRia
                     SetFormNameSufix(CurrentNode);
                     Proxyer.Instance.BeginCmd(CommandType.kEditAssembleTrsfCommand);
                     JObject jData = new JObject();
-                    jData["ID"] = ((Node_Assemble)CurrentNode.rootModelNode).ID;
+                    jData["ID"] = CurrentNode.rootModelNode.ID;
                     Proxyer.Instance.SetCmdParam("SetPara", jData.ToString());
 
                     UpdateAssemlyMatrix();
@@ -1395,7 +1395,7 @@ namespace ZenlaRia
                 SetCurForm(FormType.kDefault);
                 if (CurrentNode != null)
                 {
-                    SetFormNameSufix(((Node_Assemble)CurrentNode.rootModelNode));
+                    SetFormNameSufix(CurrentNode.rootModelNode);
                 }
                 Proxyer.Instance.SetCmdParam("Commit", "");
                 MainWindowRibbon.Instance.SetDefaultSelection();
@@ -1408,7 +1408,7 @@ namespace ZenlaRia
         {
             assemble_treeView.SelectedItems.Clear();
             if (CurrentNode != null)
-                assemble_treeView.SelectedItems.Add(((Node_Assemble)CurrentNode.rootModelNode));
+                assemble_treeView.SelectedItems.Add(CurrentNode.rootModelNode);
             OnSelectItem();
         }
         void UpdateLinkInfoByJson(Node_Assemble.Link link_info, JObject json)
@@ -1480,7 +1480,7 @@ namespace ZenlaRia
             {
                 // The ABS command runs only for a model root (hash index 0). The UI is reset to a
                 // zero location after the command has run on the worker.
-                await MainWindow.GetInstance().ThreadAction(() => ConfirmModelABS((Node_Assemble)CurrentNode.rootModelNode),false);
+                await MainWindow.GetInstance().ThreadAction(() => ConfirmModelABS(CurrentNode.rootModelNode),false);
                 SetInitialObjTrsf();
                 Proxyer.Instance.SetCmdParam("SynchronContext", "");
             }
@@ -1544,7 +1544,7 @@ namespace ZenlaRia
             {
                 List<Node_Assemble> links = new List<Node_Assemble>();
 
-                GetAllInstallPosFromLinks(ref links, (Node_Assemble)CurrentNode.rootModelNode, true);
+                GetAllInstallPosFromLinks(ref links, CurrentNode.rootModelNode, true);
                 Combox_AssemblePts.Items.Clear();
                 var cur_items = Combox_AssemblePts.Items;
 
@@ -1614,13 +1614,13 @@ namespace ZenlaRia
                 }
                 if (valid && child.IsValideLinkNode())
                 {
-                    links.Add((Node_Assemble)child);
+                    links.Add(child);
                 }
                 else if (!valid)
                 {
-                    links.Add((Node_Assemble)child);
+                    links.Add(child);
                 }
-                GetAllInstallPosFromLinks(ref links, (Node_Assemble)child, valid);
+                GetAllInstallPosFromLinks(ref links, child, valid);
             }
         }
 
@@ -1656,7 +1656,7 @@ namespace ZenlaRia
             {
                 return;
             }
-            JObject js = GetInstallerData((Node_Assemble)((Node_Assemble)CurrentNode.rootModelNode));
+            JObject js = GetInstallerData(CurrentNode.rootModelNode);
             if (js == null)
             {
                 return;
@@ -1679,7 +1679,7 @@ namespace ZenlaRia
 
         void SetAssemlyMatrixSix(Node_Assemble a_root)
         {
-            JObject js = GetInstallerData((Node_Assemble)a_root.rootModelNode);
+            JObject js = GetInstallerData(a_root.rootModelNode);
             if (js != null)
             {
                 Proxyer.Instance.SetCmdParam("trsfAssmPts", js.ToString());
@@ -1812,7 +1812,7 @@ namespace ZenlaRia
         public JObject GetAllRelativeLink(string id, ref Dictionary<ulong, Node_Assemble.Link> links)
         {
             JObject result = new JObject();
-            var root = (Node_Assemble)viewModel.GetNodeFromID(id);
+            var root = viewModel.GetNodeFromID(id);
             if (root == null) return null;
 
             result["ID"] = root.ID;
@@ -1893,7 +1893,7 @@ namespace ZenlaRia
             }
 
             bool isSix = false;
-            if (((Node_Assemble)root.rootModelNode).m_type == (int)EntityNodeType.kRobot && mdls.Count > 6)
+            if (root.rootModelNode.m_type == (int)EntityNodeType.kRobot && mdls.Count > 6)
             {
                 isSix = true;
             }
@@ -1932,7 +1932,7 @@ namespace ZenlaRia
         private void Combox_AssemblePts_Changed(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             if (CurrentNode != null)
-                SetAssemlyMatrixSix((Node_Assemble)CurrentNode.rootModelNode);
+                SetAssemlyMatrixSix(CurrentNode.rootModelNode);
         }
         private void TextAxisChangedEvent(object sender, TextChangedEventArgs e)
         {
@@ -2017,7 +2017,7 @@ namespace ZenlaRia
                             {
                                 foreach (var it in (JArray)item["WorkbenchSystem"])
                                 {
-                                    var child = (Node_Assemble)viewModel.GetNodeByTempHashItem((ulong)it);
+                                    var child = viewModel.GetNodeByTempHashItem((ulong)it);
                                     if (!m_right_menu.AddBenchToSystem(child, node_)) continue;
                                     child.AddNodeToWorkbench(node_);
 
@@ -2109,7 +2109,7 @@ namespace ZenlaRia
             {
                 // Entries are matched to installer nodes by position. The first entry fills
                 // installer 0, the second fills installer 1, and so on.
-                var node = (Node_Assemble)nodes[X++];
+                var node = nodes[X++];
 
                 if (node.m_installer == null) continue;
 
@@ -2124,7 +2124,7 @@ namespace ZenlaRia
             foreach (var item in a_Js.Children())
             {
                 string id = item.ToString();
-                Node_Assemble mdl = viewModel.GetNodeFromID((Node_Assemble)aNod.rootModelNode, id);
+                Node_Assemble mdl = viewModel.GetNodeFromID(aNod.rootModelNode, id);
                 if (mdl != null)
                 {
                     MoveNode(mdl, (Node_Assemble)aNod.Children[0]);
@@ -2197,7 +2197,7 @@ namespace ZenlaRia
             {
                 return;
             }
-            if (((CheckBox)check).IsChecked.Value)
+            if (check.IsChecked.Value)
             {
                 // The updateLinkPara flag blocks CoupledCombox_Changed while the combo box is
                 // cleared and refilled. If an exception is thrown, the catch logs it but does not
@@ -2210,7 +2210,7 @@ namespace ZenlaRia
                 combox_coupl.Items.Add("无");
                 try
                 {
-                    Node_Assemble root = (Node_Assemble)CurrentNode.rootModelNode;
+                    Node_Assemble root = CurrentNode.rootModelNode;
 
                     bool is_main = true;
                     var couple_pair = root.GetPairCoupled(curLink.link_hash);
@@ -2301,7 +2301,7 @@ namespace ZenlaRia
             {
                 // Every item after the "无" placeholder at index 0 holds the link hash as its
                 // DataContext. A hash of 0 is rejected as bad coupling data.
-                ulong vice_hash = (ulong)(((ComboBoxItem)combox_coupl.SelectedItem as ComboBoxItem).DataContext);
+                ulong vice_hash = (ulong)(((ComboBoxItem)combox_coupl.SelectedItem).DataContext);
                 if (vice_hash == 0)
                 {
                     LogListViewer.Instance.AddLogToBackServerAndErrorMessageBox("耦合轴数据错误", "");
@@ -2343,7 +2343,7 @@ namespace ZenlaRia
         {
             if (CurrentNode != null)
             {
-                Node_Assemble root = (Node_Assemble)CurrentNode.rootModelNode;
+                Node_Assemble root = CurrentNode.rootModelNode;
                 edit_state = true;
                 root.SetEditState(true);
                 if (textBox != null)
@@ -2403,7 +2403,7 @@ namespace ZenlaRia
             if (!edit_state) return;
             if (CurrentNode != null)
             {
-                Node_Assemble root = (Node_Assemble)CurrentNode.rootModelNode;
+                Node_Assemble root = CurrentNode.rootModelNode;
                 root.SetEditState(false);
                 JObject jData = new JObject();
                 jData["Name"] = root.Name;
