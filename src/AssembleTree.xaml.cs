@@ -432,8 +432,6 @@ namespace ZenlaRia
         {
             if (parent.NodeType == "Axes" || parent.NodeType == "root")
             {
-                JObject js = new JObject();
-                js["ID"] = parent.rootModelNode.ID;
                 AddLink(parent);
             }
         }
@@ -982,7 +980,7 @@ namespace ZenlaRia
               
                     // The synchronization result is not used here; the call itself is what syncs
                     // with the back end.
-                    var dm= MainWindow.GetInstance().SynchronContext();
+                    MainWindow.GetInstance().SynchronContext();
                 }
             }
             else
@@ -1032,7 +1030,7 @@ namespace ZenlaRia
             Proxyer.Instance.BeginCmd(CommandType.kShapeEntityEditerCmd);
             Proxyer.Instance.SetCmdParam("delete", js.ToString());
 
-            var dm = MainWindow.GetInstance().SynchronContext();
+            MainWindow.GetInstance().SynchronContext();
 
         }
 
@@ -1559,8 +1557,7 @@ namespace ZenlaRia
                     base_item.Content = links[i].Name;
                     base_item.DataContext = links[i];
                     base_item.PreviewMouseUp += InstallItem_MouseUp;
-                    ComboBoxItem it = base_item;
-                    this.Combox_AssemblePts.Items.Add(it);
+                    this.Combox_AssemblePts.Items.Add(base_item);
                 }
 
 
@@ -2257,9 +2254,8 @@ namespace ZenlaRia
                         }
                         var base_item = new ComboBoxItem();
                         base_item.Content = links[i].Name;
-                        ComboBoxItem it = base_item;
-                        it.DataContext = link_hash;
-                        this.combox_coupl.Items.Add(it);
+                        base_item.DataContext = link_hash;
+                        this.combox_coupl.Items.Add(base_item);
                     }
                     combox_coupl.SelectedIndex = pair_index;
                     if (combox_coupl.SelectedIndex == -1)
@@ -2268,9 +2264,9 @@ namespace ZenlaRia
                     }
                     updateLinkPara = false;
                 }
-                catch (Exception aa)
+                catch (Exception ex)
                 {
-                    LogListViewer.LogTryExceptionMessage(aa);
+                    LogListViewer.LogTryExceptionMessage(ex);
                 }
             }
             else
