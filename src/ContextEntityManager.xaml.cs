@@ -106,20 +106,20 @@ namespace ZenlaRia
             // holds only the trajectory root. Switching views re-adds these instances instead of
             // copying them, so their children and expand state survive the switch.
             viewModel.m_data = new Dictionary<string, ObservableCollection<TreeViewEx.BaseExItem>>();
-            ObservableCollection<TreeViewEx.BaseExItem> l1 = new ObservableCollection<BaseExItem>();
-            ObservableCollection<TreeViewEx.BaseExItem> l2 = new ObservableCollection<BaseExItem>();
+            ObservableCollection<TreeViewEx.BaseExItem> layout_roots = new ObservableCollection<BaseExItem>();
+            ObservableCollection<TreeViewEx.BaseExItem> path_roots = new ObservableCollection<BaseExItem>();
             // The roots are read back from viewModel.Children, which ModelItem construction with a
             // null parent is expected to fill. Nodes are then grouped by entity_type.
             for (int i = 0; i < viewModel.Children.Count; i++)
             {
                 if (((ModelItem)viewModel.Children[i]).entity_type == EntityNodeType.kPath)
                 {
-                    l2.Add((ModelItem)viewModel.Children[i]);
+                    path_roots.Add(viewModel.Children[i]);
                 }
-                l1.Add((ModelItem)viewModel.Children[i]);
+                layout_roots.Add(viewModel.Children[i]);
             }
-            viewModel.m_data["Layout"] = l1;
-            viewModel.m_data["Path"] = l2;
+            viewModel.m_data["Layout"] = layout_roots;
+            viewModel.m_data["Path"] = path_roots;
         }
         /// <summary>
         /// 根据类型和ID获取节点
@@ -167,7 +167,7 @@ namespace ZenlaRia
         {
             if (data == null)
                 return;
-            var node = (ModelItem)viewModel.GetModelItem(data["ID"].ToString(), (EntityNodeType)((int)data["type"]));
+            var node = viewModel.GetModelItem(data["ID"].ToString(), (EntityNodeType)((int)data["type"]));
             if (node == null)
                 return;
             node.Name = data["Name"].ToString();
@@ -295,9 +295,8 @@ namespace ZenlaRia
         /// <param name="json"></param>
         private ModelItem AddNodeByParentAndJson(ModelItem parent_node, JToken json)
         {
-            var item = new ModelItem(viewModel, parent_node, parent_node) { Name = json["Name"].ToString() ,ID = json["ID"].ToString(),
+            return new ModelItem(viewModel, parent_node, parent_node) { Name = json["Name"].ToString() ,ID = json["ID"].ToString(),
                  m_hash_index = (ulong)json["HashID"]};
-            return item;
         }
         private void RemoveNodeByParentAndJson(ModelItem node)
         {
@@ -364,7 +363,7 @@ namespace ZenlaRia
             if (workpiece == null)
                 return;
           
-            var node = AddNodeByParentAndJson(viewModel.GetWorkpieceNode(), workpiece);
+            AddNodeByParentAndJson(viewModel.GetWorkpieceNode(), workpiece);
         }
    
         private void UpdateSystemBenchData(ModelItem node)
@@ -431,7 +430,7 @@ namespace ZenlaRia
 
             if (model == null)
                 return;
-            var node = AddNodeByParentAndJson(viewModel.GetOtherModelNode(), model);
+            AddNodeByParentAndJson(viewModel.GetOtherModelNode(), model);
       
         }
 
@@ -552,7 +551,7 @@ namespace ZenlaRia
         }
         private void AddSystemNode(ModelItem parent_node, JToken item)
         {
-            var sys_node = AddNodeByParentAndJson(parent_node, item) as ModelItem;
+            var sys_node = AddNodeByParentAndJson(parent_node, item);
             UpdateSystemBenchData(sys_node);
             if (item["Paths"] == null)
             {
@@ -760,7 +759,7 @@ namespace ZenlaRia
             {
                 return;
             }
-            _mouseDownPosition = (e as MouseEventArgs).GetPosition(this);
+            _mouseDownPosition = e.GetPosition(this);
             trans_pos = view_item.RenderTransform as TranslateTransform;
             last_trans_pos = trans_pos;
             if (trans_pos == null)
@@ -832,8 +831,7 @@ namespace ZenlaRia
         }
         private void ScrollingOnMainThread(object obj)
         {
-            var result = _treeView.FindVisualChildren<ScrollViewer>();
-            m_scrollViewer = result.First();
+            m_scrollViewer = _treeView.FindVisualChildren<ScrollViewer>().First();
             var down = (bool)obj;
             if (down)
             {
