@@ -99,8 +99,7 @@ namespace ZenlaRia
     }
     public static string CreateNewUUID()
     {
-      string strID = "{" + Guid.NewGuid().ToString() + "}";
-      return strID;
+      return "{" + Guid.NewGuid().ToString() + "}";
     }
     /// <summary>
     /// 导入模型实现
@@ -208,7 +207,7 @@ namespace ZenlaRia
           if(UpdateText(content))
           {
                 SaveContextData();
-                MessageBox.Show("导出成功", "导出场景", 0);
+                MessageBox.Show("导出成功", "导出场景", MessageBoxButton.OK);
           }
         }
       }
@@ -594,9 +593,9 @@ namespace ZenlaRia
         SetBackGround(SelectedKeyBackGroundColor, m_TextList[currNumber]);
       }
     }
-    private TextPointer selecta(Brush l, RichTextBox richTextBox1, int selectLength, TextPointer tpStart, TextPointer tpEnd)
+    private TextPointer selecta(Brush l, RichTextBox richTextBox, int selectLength, TextPointer tpStart, TextPointer tpEnd)
     {
-      TextRange textRange = richTextBox1.Selection;
+      TextRange textRange = richTextBox.Selection;
       textRange.Select(tpStart, tpEnd);
       textRange.ApplyPropertyValue(TextElement.ForegroundProperty, l);
       return tpEnd.GetNextContextPosition(LogicalDirection.Forward);
@@ -753,8 +752,7 @@ namespace ZenlaRia
       {
         FlowDocument document = m_RichText.Document;
         document.Blocks.Clear();
-        var rootJt = aNode.jsData ;
-        m_TextContent.Text = (rootJt).ToString();
+        m_TextContent.Text = aNode.jsData.ToString();
         CurrentNode = aNode;
       }
 
