@@ -234,7 +234,7 @@ namespace ZenlaRia
             Node_Assemble nod = AssembleTree.CurrentNode;
             if (nod == null) return;
             // Export always works on the whole model that owns the clicked node.
-            nod = AssembleTree.CurrentNode.rootModelNode as Node_Assemble;
+            nod = AssembleTree.CurrentNode.rootModelNode;
             JObject param = new JObject();
             param["Name"] = nod.name_primetive;
             param["IDP"] = nod.primitive_id;
@@ -286,8 +286,7 @@ namespace ZenlaRia
         #endregion
         Node_Assemble GetCurrentSelectItem()
         {
-            var node = AssembleTree.CurrentNode;
-            return node;
+            return AssembleTree.CurrentNode;
         }
         /// <summary>
         /// 获得已经安装的机构列表
@@ -361,7 +360,7 @@ namespace ZenlaRia
                 {
                     GetTree().DeleteAssembleNodeFromParent(child);
                 }
-                var parent_mdl = parent.rootModelNode as Node_Assemble;
+                var parent_mdl = parent.rootModelNode;
                 var links_list = parent_mdl.GetShortCutRoot().Children;
                 if (links_list.Count > 0)
                 {
@@ -445,8 +444,7 @@ namespace ZenlaRia
         private Node_Assemble GetSenderNode(object sender)
         {
             MenuItem menu = sender as MenuItem;
-            Node_Assemble node = menu.DataContext as Node_Assemble;
-            return node;
+            return menu.DataContext as Node_Assemble;
         }
 
 
@@ -468,7 +466,7 @@ namespace ZenlaRia
         private void AddBenchToSystem(object sender, RoutedEventArgs e)
         {
             Node_Assemble rob = GetSenderNode(sender);
-            Node_Assemble ben = AssembleTree.GetCurreentNode().rootModelNode as Node_Assemble;
+            Node_Assemble ben = AssembleTree.GetCurreentNode().rootModelNode;
             if (AddBenchToSystem(rob, ben) == false)
                 return;
             // The local system data is updated first, then the backend, then the tree, and finally
@@ -479,7 +477,7 @@ namespace ZenlaRia
             Proxyer.Instance.BeginCmd(CommandType.kEditSystemDataCmd);
             Proxyer.Instance.SetCmdParam("AddSystemBenches", root.ToString());
             rob.AddNodeToWorkbench(ben);
-            bool synOk = MainWindow.GetInstance().SynchronContext();
+            MainWindow.GetInstance().SynchronContext();
         }
 
 
@@ -500,7 +498,7 @@ namespace ZenlaRia
                 mi.Click -= this.AddBenchToSystem;
             }
             menu_i.Items.Clear();
-            var robot = (nod.rootModelNode as Node_Assemble);
+            var robot = nod.rootModelNode;
             if (robot.m_type != 3) return;
             var mbbs = GetNodeByType(EntityNodeType.kRobot);
             if (mbbs.Count == 0)
@@ -534,8 +532,7 @@ namespace ZenlaRia
                     return NodeType.kNone;
                 UpdateAssemMdlsMenu(cur, m_menu_list[NodeType.kRoot].Items[0] as MenuItem);
                 UpdateMenuItems(cur, m_menu_list[NodeType.kRoot].Items[1] as MenuItem);
-                MenuItem menuItem7 = root_menu_items[7];
-                UpdateMdlsMenu(cur, menuItem7);
+                UpdateMdlsMenu(cur, root_menu_items[7]);
                 return NodeType.kRoot;
             }
             else if (node_item.NodeType == "Axes")
@@ -634,7 +631,7 @@ namespace ZenlaRia
         /// </summary>
         private void MoveSelectShapesToNode(Node_Assemble target)
         {
-            Node_Assemble rootModelNode = AssembleTree.CurrentNode.rootModelNode as Node_Assemble;
+            Node_Assemble rootModelNode = AssembleTree.CurrentNode.rootModelNode;
             // Moving a model's sub-models into the same model is a no-op.
             if (target == null || target == rootModelNode) return;
             ObservableCollection<Node_Assemble> sub_nodes = new ObservableCollection<Node_Assemble>();
@@ -734,7 +731,7 @@ namespace ZenlaRia
                 if (nod.ParentNode != null)
                     parent = nod.ParentNode.ParentNode as Node_Assemble;
                 List<Node_Assemble> lst = new List<Node_Assemble>();
-                GetTree().GetAllInstallPosFromLinks(ref lst, GetCurrentSelectItem().rootModelNode as Node_Assemble);
+                GetTree().GetAllInstallPosFromLinks(ref lst, GetCurrentSelectItem().rootModelNode);
                 for (int i = 0; i < lst.Count; i++)
                 {
                     if (lst[i] == parent) continue;
@@ -756,7 +753,7 @@ namespace ZenlaRia
         {
             MenuItem menu = sender as MenuItem;
             Node_Assemble node = menu.DataContext as Node_Assemble;
-            Node_Assemble rootModelNode = AssembleTree.CurrentNode.rootModelNode as Node_Assemble;
+            Node_Assemble rootModelNode = AssembleTree.CurrentNode.rootModelNode;
             ObservableCollection<Node_Assemble> sub_nodes = new ObservableCollection<Node_Assemble>();
             for (int i = 0; i < GetTree().GetSelectItems().Count; i++)
             {
