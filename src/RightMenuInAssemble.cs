@@ -320,19 +320,19 @@ namespace ZenlaRia
                       select o;
             foreach (var item in kin.ToList())
             {
-                var mi1 = new MenuItem() { Header = item.Name, DataContext = item };
+                var model_item = new MenuItem() { Header = item.Name, DataContext = item };
                 foreach (var child in item.GetInstallNodes())
                 {
                     // Mounting points that already hold a model are left out; a model whose points
                     // are all taken still appears, with an empty submenu.
                     if (child.m_installer.HasModel() != true)
                     {
-                        var mi2 = new MenuItem() { Header = child.Name, DataContext = child };
-                        mi2.Click += this.InstalledModel_Click;
-                        mi1.Items.Add(mi2);
+                        var install_item = new MenuItem() { Header = child.Name, DataContext = child };
+                        install_item.Click += this.InstalledModel_Click;
+                        model_item.Items.Add(install_item);
                     }
                 }
-                menu_i.Items.Add(mi1);
+                menu_i.Items.Add(model_item);
             }
             return true;
         }
@@ -371,8 +371,8 @@ namespace ZenlaRia
                         UInt64 value = (links_list.Last() as Node_Assemble).LinkAxes.link_hash;
                         if (value != parent.m_installer.link_hash)
                         {
-                            MessageBoxResult result1 = MessageBox.Show("当前安装位置不在装置最后一个轴，是否自动调整？","安装",MessageBoxButton.OKCancel, MessageBoxImage.Warning);
-                            if (result1 == MessageBoxResult.OK)
+                            MessageBoxResult answer = MessageBox.Show("当前安装位置不在装置最后一个轴，是否自动调整？","安装",MessageBoxButton.OKCancel, MessageBoxImage.Warning);
+                            if (answer == MessageBoxResult.OK)
                             {
                                 parent.m_installer.link_hash = value;
                             }
@@ -483,7 +483,7 @@ namespace ZenlaRia
 
         /// <summary>
         /// Fills the "添加到工位" submenu with every robot whose system does not yet hold this model as
-        /// a bench. Only models whose root m_type is 3 get entries; otherwise the submenu stays
+        /// a bench. Only models whose root m_type is kBench get entries; otherwise the submenu stays
         /// empty.
         /// </summary>
         void UpdateMenuItems(Node_Assemble nod, MenuItem menu_i)
@@ -498,19 +498,19 @@ namespace ZenlaRia
                 mi.Click -= this.AddBenchToSystem;
             }
             menu_i.Items.Clear();
-            var robot = nod.rootModelNode;
-            if (robot.m_type != 3) return;
-            var mbbs = GetNodeByType(EntityNodeType.kRobot);
-            if (mbbs.Count == 0)
+            var bench = nod.rootModelNode;
+            if (bench.m_type != (int)EntityNodeType.kBench) return;
+            var robots = GetNodeByType(EntityNodeType.kRobot);
+            if (robots.Count == 0)
                 return;
-            for (int i = 0; i < mbbs.Count; i++)
+            for (int i = 0; i < robots.Count; i++)
             {
-                bool sysHas = RobotSystem.SystemHasBench(mbbs[i].ID, robot);
+                bool sysHas = RobotSystem.SystemHasBench(robots[i].ID, bench);
                 if (sysHas == false)
                 {
-                    var mi2 = new MenuItem() { Header = mbbs[i].Name, DataContext = mbbs[i] };
-                    mi2.Click += this.AddBenchToSystem;
-                    menu_i.Items.Add(mi2);
+                    var robot_item = new MenuItem() { Header = robots[i].Name, DataContext = robots[i] };
+                    robot_item.Click += this.AddBenchToSystem;
+                    menu_i.Items.Add(robot_item);
                 }
             }
         }
@@ -615,9 +615,9 @@ namespace ZenlaRia
                       select o;
             foreach (var item in kin.ToList())
             {
-                var mi1 = new MenuItem() { Header = item.Name, DataContext = item };
-                mi1.Click += this.MoveSubModelToAnother_Click;
-                menu_i.Items.Add(mi1);
+                var model_item = new MenuItem() { Header = item.Name, DataContext = item };
+                model_item.Click += this.MoveSubModelToAnother_Click;
+                menu_i.Items.Add(model_item);
             }
         }
         private void CreateNewModelBySubMdls(object sender, RoutedEventArgs e)
@@ -644,10 +644,10 @@ namespace ZenlaRia
             {
                 for (int i = 0; i < GetTree().GetSelectItems().Count; i++)
                 {
-                    Node_Assemble item2 = GetTree().GetSelectItems()[i] as Node_Assemble;
-                    if (rootModelNode != item2.rootModelNode || item2.ParentNode.Name != "子元素")
+                    Node_Assemble selected = GetTree().GetSelectItems()[i] as Node_Assemble;
+                    if (rootModelNode != selected.rootModelNode || selected.ParentNode.Name != "子元素")
                         continue;
-                    sub_nodes.Add(item2);
+                    sub_nodes.Add(selected);
                 }
             }
             if (sub_nodes.Count == 0) return;
@@ -735,9 +735,9 @@ namespace ZenlaRia
                 for (int i = 0; i < lst.Count; i++)
                 {
                     if (lst[i] == parent) continue;
-                    var mi2 = new MenuItem() { Header = lst[i].Name, DataContext = lst[i] };
-                    mi2.Click += this.AddLinkModel_Click;
-                    menu_i.Items.Add(mi2);
+                    var link_item = new MenuItem() { Header = lst[i].Name, DataContext = lst[i] };
+                    link_item.Click += this.AddLinkModel_Click;
+                    menu_i.Items.Add(link_item);
                 }
             }
             catch (System.Exception ex)
@@ -757,10 +757,10 @@ namespace ZenlaRia
             ObservableCollection<Node_Assemble> sub_nodes = new ObservableCollection<Node_Assemble>();
             for (int i = 0; i < GetTree().GetSelectItems().Count; i++)
             {
-                Node_Assemble item2 = GetTree().GetSelectItems()[i] as Node_Assemble;
-                if (rootModelNode != item2.rootModelNode)
+                Node_Assemble selected = GetTree().GetSelectItems()[i] as Node_Assemble;
+                if (rootModelNode != selected.rootModelNode)
                     continue;
-                sub_nodes.Add(item2);
+                sub_nodes.Add(selected);
             }
             GetTree().MoveElementToLinkChild(node, sub_nodes);
         }
