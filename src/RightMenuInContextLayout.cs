@@ -579,9 +579,8 @@ namespace ZenlaRia
             json_data["HashID"] = select_item.m_hash_index;
             json_data["Name"] = select_item.Name;
             json_data["SameNameCount"] = select_item.m_index_same_name;
-            CommandType cmd = select_item.m_path_edit_cmd;
 
-            LeftFormManager.Instance.OpenWorkPathForm(cmd, json_data);
+            LeftFormManager.Instance.OpenWorkPathForm(select_item.m_path_edit_cmd, json_data);
         }
 
         private void ManuEditWorkPathTarget(object sender, RoutedEventArgs e)
@@ -767,8 +766,7 @@ namespace ZenlaRia
                 return;
             }
 
-            Node_Assemble sel_nod = AssembleTree.GetRootNodeByIndex(select_item.m_hash_index);
-            ShapeModelCmd.OpenSimplyForm(sel_nod);
+            ShapeModelCmd.OpenSimplyForm(AssembleTree.GetRootNodeByIndex(select_item.m_hash_index));
         }
 
         private void AutoGeneCloudPathCmd(object sender, RoutedEventArgs e)
@@ -849,8 +847,7 @@ namespace ZenlaRia
                 return;
             }
 
-            MenuItem item = sender as MenuItem;
-            CreatePathCmd(item);
+            CreatePathCmd(sender as MenuItem);
         }
 
         void AddRobotPathCmd(object sender, RoutedEventArgs e)
@@ -1031,7 +1028,7 @@ namespace ZenlaRia
             MenuItem item = sender as MenuItem;
             Node_Assemble sorc_nod = item.DataContext as Node_Assemble;
             ModelItem bench_model = ContextEntityManager.Instance.GetNodeByID(EntityNodeType.kBench,
-                (sorc_nod.rootModelNode as Node_Assemble).ID);
+                sorc_nod.rootModelNode.ID);
             
             // The bench item is both the parent and the root of the new item.
             ModelItem sorc_model = new ModelItem(null, bench_model, bench_model)
