@@ -95,12 +95,12 @@ namespace ZenlaRia
                 // The full button set, empty too, is snapshotted on the first search, so later
                 // searches filter from the complete set, not from the last result; buttons added
                 // after this snapshot are not searched.
-                List<MechanismBtn> rr = new List<MechanismBtn>();
+                List<MechanismBtn> btns = new List<MechanismBtn>();
                 foreach (var pair in m_sub_btn)
                 {
-                    rr.Add(pair.Value);
+                    btns.Add(pair.Value);
                 }
-                m_ori_btns = rr;
+                m_ori_btns = btns;
             }
             //是否是搜索结果
             bool isSearch = true;
@@ -298,8 +298,7 @@ namespace ZenlaRia
             // its button instead of adding a second one.
             if (m_sub_btn.ContainsKey(box_id))
             {
-                var btn = m_sub_btn[box_id];
-                panel_lib.Children.Remove(btn);
+                panel_lib.Children.Remove(m_sub_btn[box_id]);
             }
             // On export failure nothing more happens: no screenshot, no data entry, no new button,
             // though an existing button was already removed.
@@ -349,7 +348,7 @@ namespace ZenlaRia
             }
             // The saved model is always the root of the current node's assembly, not the selected
             // sub-node.
-            node = (Node_Assemble)node.rootModelNode;
+            node = node.rootModelNode;
             JObject data = new JObject();
             data["Name"] = node.name_primetive;
             data["IDP"] = node.primitive_id;
