@@ -184,7 +184,7 @@ namespace tainicom.TreeViewEx
             var group = RootChild("assemPts");
             if (group == null)
                 return;
-            new Node_Assemble(null, rootModelNode, (Node_Assemble)group)
+            new Node_Assemble(null, rootModelNode, group)
             {
                 Name = "位置_" + index,
                 NodeType = "installer",
