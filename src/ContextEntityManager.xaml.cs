@@ -447,10 +447,10 @@ namespace ZenlaRia
         }
 
         /// <summary>
-        /// Despite the name, this clears the workpiece children and returns their IDs under
-        /// "models" so the caller can remove the matching objects.
+        /// Clears the workpiece children and returns their IDs under "models" so the caller can
+        /// remove the matching objects.
         /// </summary>
-        public JObject ClearAllPathNode()
+        public JObject ClearAllWorkpieceNode()
         {
             ClearSelected();
             var result = new JObject();

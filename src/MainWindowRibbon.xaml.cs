@@ -232,7 +232,7 @@ namespace ZenlaRia
         }
         public void DeleteAllPath()
         {
-            var path = ContextEntityManager.Instance.ClearAllPathNode();
+            var path = ContextEntityManager.Instance.ClearAllWorkpieceNode();
             MainWindowDocking.Instance.GetAssembleTree().ClearAllWorkpieceMdl(path);
         }
         private void Button_Click_Delete(object sender, RoutedEventArgs e)
@@ -646,7 +646,7 @@ namespace ZenlaRia
             {
                 /*先清空之前的场景*/
                 MainWindow.GetInstance().ShowProgressBar(true, false);
-                // Unlike a layout import, only the path nodes are cleared and no confirmation is
+                // Unlike a layout import, only the workpieces are cleared and no confirmation is
                 // asked, so the mechanism scene is kept.
                 DeleteAllPath();
                 JObject aNode = new JObject
